@@ -1,0 +1,510 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.ServiceModel;
+using IDocumentLibraryService;
+using commonbmptrasf;
+
+namespace largformsca
+{
+    public class parametriModificatiArgs : EventArgs
+    {
+        private string comunicazione;
+
+        public parametriModificatiArgs(string s)
+        {
+            comunicazione = s;
+        }
+
+        public string Comunicazione
+        {
+            get
+            {
+                return comunicazione;
+            }
+
+            set
+            {
+                comunicazione = value;
+            }
+        }
+    }
+    public class OpticalScanner: IimagesScansionService
+    {
+        opticalscannerServer oss;        
+        public Bitmap _immagineUnita;
+        List<ScanCamera> _scanCameras;
+        List<Bitmap> _imageCameras;
+        public Bitmap bmp;
+        string _pathtemp;
+        string _extention;
+        bool _sessionscannerfolderauto;
+        int _numberofCamera;
+
+        #region semplicescambio
+        public void UploadDocument()
+    {
+    }
+
+    public void DownloadDocument()
+    {
+    }
+    #endregion semplicescambio
+    #region statoconnesione
+    public bool testConnection()
+    {
+        return true;
+    }
+    #endregion
+    #region messaggiservercsca
+    public List<Bitmap> sendScansioni()
+    {
+        List<Bitmap> responseMessages = new List<Bitmap>();
+        return responseMessages;
+    }
+    public bool endScansioni()
+    {
+        return true;
+    }
+    
+    public List<string> sendfilePathScansioni(List<string> listafs)
+    {
+        return new List<string>();
+    }
+    public string sendArgsString(string args)
+        {
+            OnParametriModificati(new parametriModificatiArgs(args));
+            return args;
+        }
+        public event parametriModificatiHandler parametriModificati;
+        public delegate void parametriModificatiHandler(object sender, parametriModificatiArgs a);
+
+        public void OnParametriModificati(parametriModificatiArgs e)
+        {
+            parametriModificatiHandler handler = parametriModificati;
+
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+        #endregion messaggiservercsca
+
+
+        public calibrationScanCamform Calibrationform { get => _calibrationform; set => _calibrationform = value; }
+        public bool Sessionscannerfolderauto { get => _sessionscannerfolderauto; set => _sessionscannerfolderauto = value; }
+        public int NumberofCamera { get => _numberofCamera; set => _numberofCamera = value; }
+        public string Pathtemp { get => _pathtemp; set => _pathtemp = value; }
+        public List<string> ListImageFromTelecamere { get => _listImageFromTelecamere; set => _listImageFromTelecamere = value; }
+        public List<ScanCamera> ScanCameras { get => _scanCameras; set => _scanCameras = value; }
+        internal OpticalScannerParam OscaParam { get => oscaParam; set => oscaParam = value; }
+        OpticalScannerParam oscaParam;
+        calibrationScanCamform _calibrationform;
+        string _pathgridfile;
+        List<string> _listImageFromTelecamere;
+        List<string> _latestlistImageFromTelecamere;
+        ChannelFactory<IimagesScansionService> scf;
+        private IimagesScansionService createClient(string serviceAdd, TimeSpan ts)
+        {
+            NetTcpBinding clientmessageHandlerNetTcpBindingclient = new NetTcpBinding();
+            clientmessageHandlerNetTcpBindingclient.MaxBufferPoolSize = 2147483647;
+            clientmessageHandlerNetTcpBindingclient.MaxReceivedMessageSize = 2147483647;
+            clientmessageHandlerNetTcpBindingclient.MaxBufferSize = 2147483647;
+            clientmessageHandlerNetTcpBindingclient.ReaderQuotas.MaxStringContentLength = 2147483647;
+            clientmessageHandlerNetTcpBindingclient.ReaderQuotas.MaxDepth = 2147483647;
+            clientmessageHandlerNetTcpBindingclient.ReaderQuotas.MaxBytesPerRead = 2147483647;
+            clientmessageHandlerNetTcpBindingclient.ReaderQuotas.MaxNameTableCharCount = 2147483647;
+            clientmessageHandlerNetTcpBindingclient.ReaderQuotas.MaxArrayLength = 2147483647;
+            clientmessageHandlerNetTcpBindingclient.SendTimeout = ts;
+            clientmessageHandlerNetTcpBindingclient.ReceiveTimeout = ts;
+            clientmessageHandlerNetTcpBindingclient.Security.Mode = SecurityMode.None;
+
+            scf = new ChannelFactory<IimagesScansionService>(clientmessageHandlerNetTcpBindingclient, serviceAdd);
+            IimagesScansionService ics = scf.CreateChannel();
+            return ics;
+
+        }
+        private IimagesScansionService OpenChannel(string serviceAddress)
+        {
+            IimagesScansionService client;
+
+            client = createClient(serviceAddress, new TimeSpan(0, 0, 1));
+            bool ok = false;
+            try
+            {
+                ok = client.testConnection();
+            }
+            catch (Exception)
+            {
+                ok = false;
+            }
+            if (ok)
+            {
+                IimagesScansionService _remoteConn = createClient(serviceAddress, new TimeSpan(0, 30, 4));
+                return _remoteConn;
+            }
+            else
+                return null;
+        }
+        public bool testIfisAlreadyRunningServer()
+        {
+            IimagesScansionService remoteConn;
+            string _serverAddress = "net.tcp://localhost:8001";
+            remoteConn = OpenChannel(_serverAddress);
+            if (remoteConn == null)
+            {
+                return false;
+            }
+            else
+                return remoteConn.testConnection();
+
+
+        }
+        
+
+        public double horizintalprosp=0;
+        public double verticalprosp=0;
+        public double ScaleOr=1;
+        public double ScaleVE=1;
+        public int righe=0;
+        public int colonne=0;
+        public double fattorecorrezionepoligono=1;
+
+        public OpticalScanner()
+        {
+            _calibrationform = new calibrationScanCamform();
+            
+            
+        }
+        public OpticalScanner(int numberOfCamera, string pathgridfile,bool filtroAliasing, bool mt,int mtv, int offsetBitmapMT, bool nearestmodo1,bool openricezione)
+        {
+            _sessionscannerfolderauto = false;
+            oscaParam = new OpticalScannerParam(numberOfCamera);
+            _pathtemp = oscaParam.getParam("proveframesPath");
+            _extention = oscaParam.getParam("extention");
+            _numberofCamera = numberOfCamera;
+            _pathgridfile = pathgridfile;
+            loadScanCAm(pathgridfile, filtroAliasing, mt, mtv, offsetBitmapMT, nearestmodo1);
+            _calibrationform = new calibrationScanCamform(this);
+
+            if (openricezione)
+            {
+                openserverricezione("net.tcp://localhost:8001");
+            }
+        }
+        public void chiudiServerricezione()
+        {
+            if (oss!=null)
+            {
+                oss.chiudi();
+            }
+        }
+        private void openserverricezione(string serviceAddress)
+        {
+            
+            oss = new opticalscannerServer();
+            oss.openserverricezione(serviceAddress, this);
+
+        }
+
+        public void reloadParam(bool filtroAliasing, bool mt, int mtv, int offsetBitmapMT, bool nearestmodo1)
+        {
+            oscaParam = new OpticalScannerParam(_numberofCamera);
+            _pathtemp = oscaParam.getParam("proveframesPath");
+            _extention = oscaParam.getParam("extention");
+            loadScanCAm(_pathgridfile,filtroAliasing,mt,mtv, offsetBitmapMT,nearestmodo1);
+
+        }
+
+        internal void saveScanCAmParam(int idcam)
+        {
+            if (idcam==_scanCameras.Count)
+            {
+                for (int i=0;i< _scanCameras.Count; i++)
+                {
+                    _scanCameras[i].saveParam();
+                }
+            }else
+            _scanCameras[idcam].saveParam();
+        }
+        private void loadScanCAm(string pathgridfile, bool filtroAliasing, bool mt, int mtv, int offsetBitmapMT, bool nearestmodo1)
+        {
+            _scanCameras = new List<ScanCamera>();
+            for(int i=0;i<_numberofCamera;i++)
+            {
+                _scanCameras.Add(new ScanCamera(i, pathgridfile,filtroAliasing, mt,  mtv,  offsetBitmapMT, nearestmodo1));
+            }
+        }
+
+        static Point cpoint(String co)
+        {
+            int x = 0;
+            int y = 0;
+            try
+            {
+                co = co.Replace("{", " ");
+                co = co.Replace("}", " ");
+                co = co.Replace("X", " ");
+                co = co.Replace("Y", " ");
+                co = co.Replace("Width", " ");
+                co = co.Replace("Height", " ");
+                co = co.Replace("=", " ");
+                x = int.Parse(co.Substring(0, co.IndexOf(",")));
+                y = int.Parse(co.Substring(co.IndexOf(",") + 1));
+            }
+            catch
+            {
+
+            }
+            Point p = new Point(x, y);
+            return p;
+        }
+
+        static Rectangle crect(String co)
+        {
+            //{X=294,Y=0,Width=1934,Height=1536}
+            Point p1 = new Point(0, 0);
+            Point p2 = new Point(1, 1);
+
+            try
+            {
+                String co1 = co.Substring(0, co.IndexOf("W") - 1) + "}";
+                String co2 = "{" + co.Substring(co.IndexOf("W"));
+                p1 = cpoint(co1);
+                p2 = cpoint(co2);
+            }
+            catch
+            {
+
+            }
+            List<Point> lp = new List<Point>();
+            lp.Add(p1);
+            lp.Add(p2);
+            return new Rectangle(p1, new Size(p2.X, p2.Y));
+        }
+        public Rectangle getCutArea(int idScanCamera)
+        {
+            string co = getParam(idScanCamera, "cutarea");
+
+
+            Rectangle ret = crect(co);
+            return ret;
+        }
+        public Rectangle getCutAreaFinale(int idScanCamera)
+        {
+            string co = getParam(idScanCamera, "cutareafinale");
+
+
+            Rectangle ret = crect(co);
+            return ret;
+        }
+        public Point getPointtopaste(int idScanCamera)
+        {
+            string co = getParam(idScanCamera, "pointtopaste");
+            return cpoint(co);
+        }
+        public float getfattorescala(int idScanCamera)
+        {
+            string co = getParam(idScanCamera, "fattorescala");
+            return float.Parse(co);
+        }
+        public float getAngolorotazione(int idScanCamera)
+        {
+            string co = getParam(idScanCamera, "rotatione");
+            return float.Parse(co);
+        }
+        public void setCutArea(int idScanCamera, Rectangle value)
+        {
+            setParam(idScanCamera, "cutarea", value.ToString());
+        }
+        public void setCutAreaFinale(int idScanCamera, Rectangle value)
+        {
+            setParam(idScanCamera, "cutareafinale", value.ToString());
+        }
+        public void setPointtopaste(int idScanCamera, Point value)
+        {
+            setParam(idScanCamera, "pointtopaste", value.ToString());
+        }
+        public void setfattorescala(int idScanCamera, float value)
+        {
+            setParam(idScanCamera, "fattorescala", value.ToString());
+        }
+        public void setAngolorotazione(int idScanCamera, float value)
+        {
+            setParam(idScanCamera, "rotatione", value.ToString());
+        }
+        public string getParam( string Paramname)
+        {
+            return oscaParam.getParam(Paramname);
+        }
+        public void setParam( string Paramname, string value)
+        {
+            oscaParam.setParam(Paramname,value);
+        }
+        public string getParam(int idScanCam, string Paramname)
+        {
+            return _scanCameras[idScanCam].getParam(Paramname);
+        }
+        public void setParam(int idScanCam, string Paramname, string value)
+        {
+            _scanCameras[idScanCam].setParam(Paramname,value);
+        }
+        public void captureFrames(int session)
+        {
+
+            for (int i = 0; i < _scanCameras.Count; i++)
+            {
+                string pt = _pathtemp;
+                _scanCameras[i].captureFrames(pt);
+            }
+        }
+
+        public Rectangle getFrameSize(int scancameraid)
+        {
+            return _scanCameras[scancameraid].getFrameSize();
+        }
+
+        public Bitmap getFrame(int scancameraid, int idframe)
+        {
+            return _scanCameras[scancameraid].getFrame(idframe);
+        }
+        public void loadFrames(bool opendialog)
+        {
+            if (_listImageFromTelecamere.Count > 0)
+            {
+                _latestlistImageFromTelecamere = new List<string>();
+                for (int i = 0; i < _listImageFromTelecamere.Count; i++)
+                {
+                    _scanCameras[i].loadSingleFrame(this.Pathtemp + @"\" + _listImageFromTelecamere[i]);
+                }
+                _latestlistImageFromTelecamere.AddRange(_listImageFromTelecamere.ToArray());
+                _listImageFromTelecamere = new List<string>();
+            }
+            else
+            loadFrames(_extention, opendialog);
+        }
+        public void loadFrames(int cameraid, bool opendialog)
+        {
+            
+            loadFrames(cameraid, _extention, opendialog);
+        }
+        internal void loadFrames(string extention, bool opendialog)
+        {
+            for (int i = 0; i < _scanCameras.Count; i++)
+            {
+                _scanCameras[i].loadframes(i, extention, opendialog);
+            }
+        }
+        internal void loadFrames(int cameraid, string extention, bool opendialog)
+        {
+            _scanCameras[cameraid].loadframes(cameraid, extention, opendialog);
+        }
+
+        public void unisciFramesHoriz(bool firsframeonly)
+        {
+            _imageCameras = new List<Bitmap>();
+            for (int i = 0; i < _scanCameras.Count; i++)
+            {
+                _imageCameras.Add(_scanCameras[i].unisciFramesHoriz(firsframeonly));
+            }
+        }
+
+        public void aggiornaimmagineunita()
+        {
+            _immagineUnita = unisciImmaginiScanner();
+            OnParametriModificati(new parametriModificatiArgs("  parametri poit to paste modificati "));
+        }
+
+        public Bitmap unisciImmaginiScanner()
+        {
+            if (_imageCameras == null)
+            {
+                return null;
+            }
+            else if (_imageCameras.Count > 0)
+            {
+                int w = _imageCameras[0].Width;
+                int h = _imageCameras[0].Height;
+                float fscale = getfattorescala(0);
+                float scalefactor = 0;
+
+                scalefactor = fscale;
+                for (int i = 1; i < _imageCameras.Count; i++)
+                {
+                    Point p = getPointtopaste(i);
+                    fscale = getfattorescala(i);
+                    int n1w = _imageCameras[i].Width;
+                    int n1h = _imageCameras[i].Height;
+                    if (fscale / scalefactor != 1)
+                    {
+                        double nscale = fscale / scalefactor;
+                        n1w = (int)Math.Round(n1w * nscale, 0);
+                        n1h = (int)Math.Round(n1h * nscale, 0);
+                    }
+                    w = w + n1w + (p.X - w);
+                    if (n1h > h)
+                    {
+                        h = n1h;
+                    }
+                }
+
+
+                Bitmap bmp = new Bitmap(w, h, _imageCameras[0].PixelFormat);
+                bmp.SetResolution(_imageCameras[0].HorizontalResolution, _imageCameras[0].VerticalResolution);
+
+                Graphics g1 = System.Drawing.Graphics.FromImage(bmp);
+                h = 0;
+                scalefactor = 1;
+                for (int i = 0; i < _imageCameras.Count; i++)
+                {
+                    Point p = getPointtopaste(i);
+                    fscale = getfattorescala(i);
+                    if (i == 0)
+                    {
+                        scalefactor = fscale;
+                    }
+                    Bitmap n1bmp = _imageCameras[i];
+                    if (fscale / scalefactor != 1)
+                    {
+                        double nscale = fscale / scalefactor;
+                        n1bmp = filter.scaleBMP(n1bmp, nscale, nscale, true);
+                    }
+                    n1bmp.SetResolution(_imageCameras[i].HorizontalResolution, _imageCameras[i].VerticalResolution);
+                    g1.DrawImage(n1bmp, p);
+
+
+
+                }
+                return bmp;
+            }
+            else
+            {
+                return null;
+            }
+        }
+
+        public void parseArgsString(string argsString)
+        {
+            _listImageFromTelecamere = new List<string>(); 
+            int p = argsString.IndexOf("(");
+            if (p != -1)
+            {
+                string t31 = argsString.Substring(p + 1);
+                int p31 = t31.IndexOf(")");
+                string t32 = t31.Substring(0, p31);
+                string[] t33 = t32.Split(new string[] { "," },StringSplitOptions.RemoveEmptyEntries);
+                for (int j = 0; j < t33.Length; j++)
+                {
+                    if (j==0)
+                    {
+                        this.Pathtemp = t33[j];
+                    }else
+                    {
+                        _listImageFromTelecamere.Add(t33[j]);
+                    }
+                }
+            }
+        }
+    }
+}
