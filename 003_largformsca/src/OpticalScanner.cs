@@ -102,7 +102,7 @@ namespace largformsca
         OpticalScannerParam oscaParam;
         calibrationScanCamform _calibrationform;
         string _pathgridfile;
-        List<string> _listImageFromTelecamere;
+        List<string> _listImageFromTelecamere = new List<string>();
         List<string> _latestlistImageFromTelecamere;
         ChannelFactory<IimagesScansionService> scf;
         private IimagesScansionService createClient(string serviceAdd, TimeSpan ts)
