@@ -129,10 +129,10 @@ namespace largformsca
         {
             IimagesScansionService client;
 
-            client = createClient(serviceAddress, new TimeSpan(0, 0, 1));
             bool ok = false;
             try
             {
+                client = createClient(serviceAddress, new TimeSpan(0, 0, 1));
                 ok = client.testConnection();
             }
             catch (Exception)
@@ -376,7 +376,7 @@ namespace largformsca
                 _latestlistImageFromTelecamere = new List<string>();
                 for (int i = 0; i < _listImageFromTelecamere.Count; i++)
                 {
-                    _scanCameras[i].loadSingleFrame(this.Pathtemp + @"\" + _listImageFromTelecamere[i]);
+                    _scanCameras[i].loadSingleFrame(System.IO.Path.Combine(this.Pathtemp, _listImageFromTelecamere[i]));
                 }
                 _latestlistImageFromTelecamere.AddRange(_listImageFromTelecamere.ToArray());
                 _listImageFromTelecamere = new List<string>();

@@ -116,6 +116,7 @@ namespace largformsca
             if (Directory.Exists(path))
             {
                 ph = Directory.GetFiles(path, "*." + extention);
+                Array.Sort(ph);
             }
             }
             pth = opendialog ? ph[0] : ph[id];
