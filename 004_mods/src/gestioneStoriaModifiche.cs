@@ -248,7 +248,7 @@ namespace mods
             {
                 string path = _pathtemp + "\\tmpEditorBit" + cont_undo_editor.ToString();
                 // The Bitmap keeps its file open while in use.
-                bcki.Bmp_pezzo = new Bitmap(path);
+                bcki.Bmp_pezzo = new Bitmap(new FileStream(path, FileMode.Open, FileAccess.Read));
                 return path;
             }
             else

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 
 namespace commonbmptrasf
 {
@@ -17,10 +18,12 @@ namespace commonbmptrasf
             return ret;
         }
 
-        /// <summary>Saves a processing step of an image, without loss (PNG).</summary>
+        /// <summary>Saves a processing step of an image, without loss (PNG); through a FileStream, so
+        /// that Mono maps the backslash paths of the callers.</summary>
         public static void saveimageprocess(Bitmap bmp, string file)
         {
-            bmp.Save(file, ImageFormat.Png);
+            using (FileStream fs = new FileStream(file, FileMode.Create))
+                bmp.Save(fs, ImageFormat.Png);
         }
     }
 }
