@@ -136,7 +136,7 @@ namespace tests
                 parametri(d, "<unitamisura>cm</unitamisura><passosviluppo>2</passosviluppo>"), false);
             string[] r = File.ReadAllLines(csv), c = r[2].Split(';');
             Assert.Contains("Lunghezza( cm)", r[0]);
-            Assert.Equal("Manica;2;", c[0] + ";" + c[7] + ";");
+            Assert.Equal("Manica Taglie 42 44;2;", c[0] + ";" + c[7] + ";");
             // 42 (base): 100x50 mm, 44: 104x54
             Assert.Equal(new[] { 20.4, 5.4, Math.Round(100 * 10600 / (204.0 * 54), 6) }, c.Skip(4).Take(3).Select(v => Math.Round(double.Parse(v), 6)));
         }

@@ -64,7 +64,7 @@ namespace mods
                 // lt[0] and lt[1] are length and material width in millimetres, scaled by ufactor;
                 // lt[7] and lt[2] go out unscaled. The list must hold at least eight entries or
                 // this indexing throws.
-                string lastline = pol.nome + ";;;;" + (lt[0].Item2 * ufactor).ToString() + ";" + (lt[1].Item2 * ufactor).ToString() + ";" + lt[7].Item2 + ";" + lt[2].Item2 + ";";
+                string lastline = pol.nome + " " + tseq.Trim() + ";;;;" + (lt[0].Item2 * ufactor).ToString() + ";" + (lt[1].Item2 * ufactor).ToString() + ";" + lt[7].Item2 + ";" + lt[2].Item2 + ";";
                 l.WriteLine(lastline);
             }
 
