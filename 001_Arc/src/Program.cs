@@ -23,7 +23,7 @@ namespace Arc
         static bool getparamallowconsolecommand()
             {
             bool allowconsolecommand = true;
-            if (File.Exists("Arc.param"))
+            if (File.Exists("arc.param"))
                 {
                 StreamReader reader = new StreamReader("arc.param");
                 string vlist = reader.ReadToEnd();
@@ -85,7 +85,7 @@ namespace Arc
 
                     if (args.Length != 0)
                         {
-                        toJustCut.sender sn = new toJustCut.sender();
+                        CameraControl.sender sn = new CameraControl.sender();
                         sn.sendMessage(args[iporparam], port);
                         }
                     else
