@@ -285,7 +285,7 @@ public class fotoTrasferitaEventArgs : EventArgs
     public int startApp(string args)
     {
         Process app = new Process();
-        app.StartInfo = new ProcessStartInfo(Application.StartupPath + "\\reflexControlApp.exe");
+        app.StartInfo = new ProcessStartInfo(Application.StartupPath + "\\reflexControlAppValleLix.exe");
         app.StartInfo.Arguments = args;
         app.StartInfo.UseShellExecute = false;
         app.Start();
@@ -298,7 +298,7 @@ public class fotoTrasferitaEventArgs : EventArgs
     /// </summary>
     public void killApp()
     {
-        Process[] p = Process.GetProcessesByName("reflexControlApp");
+        Process[] p = Process.GetProcessesByName("reflexControlAppValleLix");
         if (p.Length < 1) return;
         int i = p.Length - 1;
         while (i > -1)
