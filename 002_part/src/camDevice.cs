@@ -298,7 +298,8 @@ public class fotoTrasferitaEventArgs : EventArgs
     /// </summary>
     public void killApp()
     {
-        Process[] p = Process.GetProcessesByName("reflexControlAppValleLix");
+        // Found through Win32_Process: Mono names other mono processes after the runtime (mono-sgen).
+        Process[] p = new System.Management.ManagementClass("Win32_Process").GetInstances().Cast<System.Management.ManagementObject>().Where(o => o["Name"].Equals("reflexControlAppValleLix.exe")).Select(o => Process.GetProcessById((int)(uint)o["ProcessId"])).ToArray();
         if (p.Length < 1) return;
         int i = p.Length - 1;
         while (i > -1)
