@@ -70,16 +70,14 @@ namespace tests
             string d = Comuni.NuovaCartella(), f = Path.Combine(d, "davanti.vr2"), param = Path.Combine(d, "arc.param");
             File.WriteAllText(f, PEZZO);
             File.WriteAllText(param, "<storiaglobale>true</storiaglobale><cartellastoria>" + Path.Combine(d, "storia") + "</cartellastoria>");
-            MainFormgs form = null;
-            Thread t = new Thread(() => { form = new MainFormgs(1, param, 12050, true, false); Application.Run(form); });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            Func<string> titolo = () => form != null && form.IsHandleCreated ? (string)form.Invoke(new Func<string>(() => form.Text)) : "";
-            Action<string> menu = voce => form.Invoke(new Action(() =>
-                form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).First(m => m.Text == voce).PerformClick()));
+            MainFormgs form = new MainFormgs(1, param, 12050, true, false);
+            form.Show();
+            Func<string> titolo = () => { Application.DoEvents(); return form.Text; };
+            Action<string> menu = voce => form.MainMenuStrip.Items.OfType<ToolStripMenuItem>()
+                .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).First(m => m.Text == voce).PerformClick();
             try
             {
-                Assert.True(attendi(() => titolo().Contains("debug mode")));
+                Assert.Contains("debug mode", form.Text);
                 new CameraControl.sender().sendMessage(f, 12050);
                 Assert.True(attendi(() => titolo().EndsWith(" - Davanti")));
                 Assert.True(Directory.Exists(Path.Combine(d, ".tm")));
@@ -94,7 +92,7 @@ namespace tests
                 Assert.EndsWith(" - Davanti B", titolo());
                 Assert.Contains("nome=Davanti B", File.ReadAllText(f));
             }
-            finally { form?.Invoke(new Action(form.Close)); t.Join(); }
+            finally { form.Close(); }
         }
     }
 }
