@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,6 +15,18 @@ namespace tests
             string d = Path.Combine(Path.GetTempPath(), "gsvect-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(d);
             return d;
+        }
+
+        /// <summary>Runs a test's dialogs on a new thread, whose message queue holds nothing that
+        /// earlier tests left.</summary>
+        public static void SuThread(Action a)
+        {
+            Exception errore = null;
+            Thread t = new Thread(() => { try { a(); } catch (Exception e) { errore = e; } });
+            t.SetApartmentState(ApartmentState.STA);
+            t.Start();
+            t.Join();
+            if (errore != null) throw errore;
         }
 
         /// <summary>Runs a program's own Main in this process and returns what it printed.</summary>

@@ -119,7 +119,7 @@ namespace tests
         }
 
         [Fact]
-        public void documentlistInCm()
+        public void documentlistInCm() => Comuni.SuThread(() =>
         {
             string d = Comuni.NuovaCartella(), csv = Path.Combine(d, "doc.csv");
             szsForm sf = new szsForm(new List<string> { "40", "42", "44" });
@@ -139,7 +139,7 @@ namespace tests
             Assert.Equal("Manica Taglie 42 44;2;", c[0] + ";" + c[7] + ";");
             // 42 (base): 100x50 mm, 44: 104x54
             Assert.Equal(new[] { 20.4, 5.4, Math.Round(100 * 10600 / (204.0 * 54), 6) }, c.Skip(4).Take(3).Select(v => Math.Round(double.Parse(v), 6)));
-        }
+        });
 
         [Fact]
         public void elementlistInPollici()
@@ -154,7 +154,7 @@ namespace tests
         }
 
         [Fact]
-        public void openLogDialog()
+        public void openLogDialog() => Comuni.SuThread(() =>
         {
             string d = Comuni.NuovaCartella(), b = Path.Combine(d, "b.log");
             File.WriteAllText(Path.Combine(d, "a.log"), "a");
@@ -168,7 +168,7 @@ namespace tests
             Assert.Equal(b + "|" + File.GetLastWriteTime(b), m.openLogDialog());
             guida(f => ((Button)f.CancelButton).PerformClick());
             Assert.Equal("|", m.openLogDialog());
-        }
+        });
 
         [Fact]
         public void sommaAreeBlock()
