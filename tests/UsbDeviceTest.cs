@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -24,11 +25,16 @@ namespace tests
             string radice = Comuni.NuovaCartella();
             string a1 = dispositivo(radice, "1-1", "Name one", "1");
             string a2 = dispositivo(radice, "1-2", "Name two", "1");
-            Environment.SetEnvironmentVariable("PNP_DEVICES_DIR", radice);
+            // A process of its own: Mono would refuse the program's writes while this one reads.
+            ProcessStartInfo si = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "usbDeviceDIsEn.exe") +
+                " \"d=Name one\" \"d=Name two\" \"d=Name three\" t=300");
+            si.EnvironmentVariables["PNP_DEVICES_DIR"] = radice;
+            si.UseShellExecute = false;
+            si.RedirectStandardOutput = true;
+            Process p = Process.Start(si);
+            Task<string> run = p.StandardOutput.ReadToEndAsync();
             bool vistoDisabilitato = false;
-            Task<string> run = Task.Run(() => Comuni.EseguiMain("usbDeviceDIsEn", "usbDeviceDIsEn.Program",
-                "d=Name one", "d=Name two", "d=Name three", "t=300"));
-            while (!run.IsCompleted)
+            while (!p.HasExited)
             {
                 if (File.ReadAllText(a1) == "0" || File.ReadAllText(a2) == "0") vistoDisabilitato = true;
                 Thread.Sleep(20);
