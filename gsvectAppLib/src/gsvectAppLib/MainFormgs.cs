@@ -173,9 +173,12 @@ namespace gsvectAppLib
             if (scelta == "") return;
             esegui(() =>
             {
-                string filevr2 = corrente.filevr2;
+                // The piece keeps its file and its own history chain.
+                string filevr2 = corrente.filevr2, globalid = corrente.globalid, current = corrente.currentfiletimeMachine;
                 corrente.load(scelta, false, nfi);
                 corrente.filevr2 = filevr2;
+                corrente.globalid = globalid;
+                corrente.currentfiletimeMachine = current;
                 storia.tempvr2(ref corrente);
                 caricaImmagine();
             });
