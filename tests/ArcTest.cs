@@ -13,14 +13,7 @@ namespace tests
     {
         const string PEZZO = "nome=Davanti\ntaglia=44\ncontorno=0\nBLOCK=0\ntipo=Contornoprincipale\nchiuso=1\nv=0;0\nv=200;0\nv=200;100\n";
 
-        static Process arc(string cartella, string args)
-        {
-            ProcessStartInfo si = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Arc.exe") + " " + args);
-            si.WorkingDirectory = cartella;
-            si.UseShellExecute = false;
-            si.RedirectStandardOutput = true;
-            return Process.Start(si);
-        }
+        static Process arc(string cartella, string args) => Comuni.AvviaMono("Arc.exe", args, cartella);
 
         static bool attendi(Func<bool> condizione)
         {

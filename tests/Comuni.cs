@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -27,6 +28,17 @@ namespace tests
             t.Start();
             t.Join();
             if (errore != null) throw errore;
+        }
+
+        /// <summary>Starts a program of bin/ as its own process under mono.</summary>
+        public static Process AvviaMono(string exe, string args, string cartella, string pnp = null)
+        {
+            ProcessStartInfo si = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + " " + args);
+            si.WorkingDirectory = cartella;
+            si.UseShellExecute = false;
+            si.RedirectStandardOutput = true;
+            if (pnp != null) si.EnvironmentVariables["PNP_DEVICES_DIR"] = pnp;
+            return Process.Start(si);
         }
 
         /// <summary>Runs a program's own Main in this process and returns what it printed.</summary>

@@ -26,12 +26,7 @@ namespace tests
             string a1 = dispositivo(radice, "1-1", "Name one", "1");
             string a2 = dispositivo(radice, "1-2", "Name two", "1");
             // A process of its own: Mono would refuse the program's writes while this one reads.
-            ProcessStartInfo si = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "usbDeviceDIsEn.exe") +
-                " \"d=Name one\" \"d=Name two\" \"d=Name three\" t=300");
-            si.EnvironmentVariables["PNP_DEVICES_DIR"] = radice;
-            si.UseShellExecute = false;
-            si.RedirectStandardOutput = true;
-            Process p = Process.Start(si);
+            Process p = Comuni.AvviaMono("usbDeviceDIsEn.exe", "\"d=Name one\" \"d=Name two\" \"d=Name three\" t=300", radice, radice);
             Task<string> run = p.StandardOutput.ReadToEndAsync();
             bool vistoDisabilitato = false;
             while (!p.HasExited)
