@@ -22,16 +22,14 @@ namespace commonbmptrasf
     /// coordinates instead of rounding them); mt splits the rows into mtv bands run in parallel
     /// (offsetBitmapMT, the rows a band added at its edges when it had its own copy of the image, is
     /// not needed: all bands read one copy); ritaglia gives just the grid's area instead of the
-    /// image's size. salvaProcesso (constructor) saves the image before and after, beside the grid file.
+    /// image's size. salvaProcesso (constructor) is not used: the scanner passes false.
     /// Points outside the camera's image come out with all bytes 0 (black).
     /// </summary>
     public class gridDistortionRemove
     {
-        int colonne, righe, _id;
+        int colonne, righe;
         double passo;
         double[] nx, ny;
-        bool salva;
-        string gridfile;
 
         public gridDistortionRemove(string gridfile, int id, bool salvaProcesso)
         {
@@ -48,9 +46,6 @@ namespace commonbmptrasf
                 nx[i] = n[3 + 2 * i];
                 ny[i] = n[4 + 2 * i];
             }
-            _id = id;
-            salva = salvaProcesso;
-            this.gridfile = gridfile;
         }
 
         public Bitmap removedistortionByGrid(Point origine, Bitmap source, bool filtroAliasing, bool mt, int mtv, int offsetBitmapMT, bool ritaglia, bool nearestmodo1)
@@ -118,12 +113,6 @@ namespace commonbmptrasf
             }
             Marshal.Copy(r, 0, rd.Scan0, r.Length);
             ret.UnlockBits(rd);
-            if (salva)
-            {
-                string f = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(gridfile)), "grid" + _id.ToString());
-                bmpgeotrasf.saveimageprocess(source, f + "_prima.png");
-                bmpgeotrasf.saveimageprocess(ret, f + "_dopo.png");
-            }
             return ret;
         }
     }
