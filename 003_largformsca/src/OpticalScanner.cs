@@ -376,6 +376,7 @@ namespace largformsca
                 _latestlistImageFromTelecamere = new List<string>();
                 for (int i = 0; i < _listImageFromTelecamere.Count; i++)
                 {
+                    _scanCameras[i].Frames.Clear();
                     _scanCameras[i].loadSingleFrame(System.IO.Path.Combine(this.Pathtemp, _listImageFromTelecamere[i]));
                 }
                 _latestlistImageFromTelecamere.AddRange(_listImageFromTelecamere.ToArray());
