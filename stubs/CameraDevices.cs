@@ -33,12 +33,22 @@ namespace CameraControl.Devices
     {
         public List<CameraDevice> ConnectedDevices = new List<CameraDevice>();
 
+        // The cameras are the same devices for every manager of the process, as real ones are.
+        static string nomiCollegate;
+        static List<CameraDevice> collegate;
+
         public void ConnectToCamera()
         {
             if (ConnectedDevices.Count > 0) return;
             string nomi = Environment.GetEnvironmentVariable("STANDIN_CAMERAS") ?? "Nikon D850;Canon EOS 5D";
-            foreach (string n in nomi.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-                ConnectedDevices.Add(new CameraDevice { DeviceName = n.Trim() });
+            if (nomi != nomiCollegate)
+            {
+                collegate = new List<CameraDevice>();
+                foreach (string n in nomi.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                    collegate.Add(new CameraDevice { DeviceName = n.Trim() });
+                nomiCollegate = nomi;
+            }
+            ConnectedDevices.AddRange(collegate);
         }
     }
 
