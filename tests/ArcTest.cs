@@ -1,16 +1,25 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using gsvectAppLib;
+using IDocumentLibraryService;
 using Xunit;
 
 namespace tests
 {
-    public class ArcTest
+    public class ArcTest : IDisposable
     {
+        readonly string prima = Directory.GetCurrentDirectory();
+
+        public void Dispose() => Directory.SetCurrentDirectory(prima);
+
         const string PEZZO = "nome=Davanti\ntaglia=44\ncontorno=0\nBLOCK=0\ntipo=Contornoprincipale\nchiuso=1\nv=0;0\nv=200;0\nv=200;100\n";
 
         static Process arc(string cartella, string args) => Comuni.AvviaMono("Arc.exe", args, cartella);
@@ -19,6 +28,31 @@ namespace tests
         {
             for (int i = 0; i < 150 && !condizione(); i++) Thread.Sleep(100);
             return condizione();
+        }
+
+        static void clic(Form form, string voce) => form.MainMenuStrip.Items.OfType<ToolStripMenuItem>()
+            .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).First(m => m.Text == voce).PerformClick();
+
+        // The colour that the window shows 30 pixels in from its top left corner.
+        static int punto(Form form)
+        {
+            Application.DoEvents();
+            Panel vista = form.Controls.OfType<Panel>().First();
+            using (Bitmap b = new Bitmap(vista.Width, vista.Height))
+            {
+                vista.DrawToBitmap(b, vista.ClientRectangle);
+                return b.GetPixel(30, 30).ToArgb();
+            }
+        }
+
+        // As Arc makes it, in the working folder d, where the scanner keeps its files.
+        static MainFormgs finestra(string d, string param, int port)
+        {
+            Directory.SetCurrentDirectory(d);
+            File.WriteAllText(Path.Combine(d, "arc.param"), param);
+            MainFormgs form = new MainFormgs(1, Path.Combine(d, "arc.param"), port, false, false);
+            form.Show();
+            return form;
         }
 
         [Fact]
@@ -66,8 +100,7 @@ namespace tests
             MainFormgs form = new MainFormgs(1, param, 12050, true, false);
             form.Show();
             Func<string> titolo = () => { Application.DoEvents(); return form.Text; };
-            Action<string> menu = voce => form.MainMenuStrip.Items.OfType<ToolStripMenuItem>()
-                .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).First(m => m.Text == voce).PerformClick();
+            Action<string> menu = voce => clic(form, voce);
             try
             {
                 Assert.Contains("debug mode", form.Text);
@@ -87,5 +120,49 @@ namespace tests
             }
             finally { form.Close(); }
         }
+    
+        // The frames come in a message from another program; a second list replaces the first frames.
+        [Fact]
+        public void scansioneRemotaNellaFinestra()
+        {
+            string d = Comuni.NuovaCartella();
+            ScannerTest.img(50, 40, Color.Red).Save(Path.Combine(d, "rosso.png"), ImageFormat.Png);
+            ScannerTest.img(50, 40, Color.Blue).Save(Path.Combine(d, "blu.png"), ImageFormat.Png);
+            MainFormgs form = finestra(d, "<telecamerescanner>1</telecamerescanner>", 12052);
+            IimagesScansionService c = new ChannelFactory<IimagesScansionService>(new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:8001").CreateChannel();
+            try
+            {
+                foreach (Color colore in new[] { Color.Red, Color.Blue })
+                {
+                    string testo = "scansione(" + d + "," + (colore == Color.Red ? "rosso.png" : "blu.png") + ")";
+                    Task<string> t = Task.Run(() => c.sendArgsString(testo));
+                    Assert.True(attendi(() => punto(form) == colore.ToArgb()), punto(form).ToString("X") + " " + t.Status + t.Exception);
+                    Assert.Equal(testo, t.Result);
+                }
+            }
+            finally { form.Close(); }
+        }
+
+        [Fact]
+        public void fotoPassoDellaStoria() => Comuni.SuThread(() =>
+        {
+            string d = Comuni.NuovaCartella(), f = Path.Combine(d, "davanti.vr2");
+            ScannerTest.img(40, 30, Color.Red).Save(Path.Combine(d, "a.png"), ImageFormat.Png);
+            File.WriteAllText(f, "linkedIMG=a.png\n" + PEZZO);
+            MainFormgs form = finestra(d, "<storiaglobale>true</storiaglobale>", 12053);
+            try
+            {
+                new CameraControl.sender().sendMessage(f, 12053);
+                Assert.True(attendi(() => punto(form) == Color.Red.ToArgb()));
+                clic(form, "Scatta foto");
+                Assert.True(attendi(() => punto(form) != Color.Red.ToArgb()));
+                Assert.Matches("linkedIMG=davanti_.*\\.jpg", File.ReadAllText(f));
+                ModsTest.guida(m => m.Controls.OfType<Button>().First(b => b.Text.Contains("Yes")).PerformClick());
+                clic(form, "Annulla");
+                Assert.Equal(Color.Red.ToArgb(), punto(form));
+                Assert.Contains("linkedIMG=a.png", File.ReadAllText(f));
+            }
+            finally { form.Close(); }
+        });
     }
 }

@@ -44,7 +44,7 @@ namespace tests
             return new paramM.param(f);
         }
 
-        static void guida(Action<Form> a)
+        internal static void guida(Action<Form> a)
         {
             Timer t = new Timer();
             t.Tick += (s, e) =>

@@ -21,7 +21,7 @@ namespace tests
 
         public void Dispose() { Directory.SetCurrentDirectory(prima); }
 
-        static Bitmap img(int w, int h, Color c)
+        internal static Bitmap img(int w, int h, Color c)
         {
             Bitmap b = new Bitmap(w, h, PixelFormat.Format24bppRgb);
             b.SetResolution(96, 96);

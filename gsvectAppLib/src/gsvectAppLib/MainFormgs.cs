@@ -7,15 +7,17 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using CameraControl;
+using commonbmptrasf;
 using imgbck;
+using largformsca;
 using mods;
 using piece;
 
 namespace gsvectAppLib
 {
     /// <summary>
-    /// The main window: it reads the settings, keeps the open pieces with their history, and
-    /// opens each piece path that reaches it on its port.
+    /// The main window: it reads the settings, keeps the open pieces with their history, opens
+    /// each piece path that reaches it on its port, and hands on to the cameras and the scanner.
     /// </summary>
     public class MainFormgs : Form
     {
@@ -30,6 +32,12 @@ namespace gsvectAppLib
         string titolo = "Arc";
         NumberFormatInfo nfi = CultureInfo.CurrentCulture.NumberFormat;
         Panel vista = new Panel();
+        OpticalScanner scanner;
+        camDevice fotocamera, dispositivi;
+        int idfotocamera;
+        string immagineLocale;
+        Bitmap liveview;
+        Timer timerLive = new Timer();
 
         public MainFormgs(int idprogramma, string paramFile, int port, bool debugmode, bool nodebugmode)
         {
@@ -51,8 +59,22 @@ namespace gsvectAppLib
             ToolStripMenuItem modifica = new ToolStripMenuItem("Modifica");
             modifica.DropDownItems.Add("Annulla", null, (s, e) => esegui(() => storia.undo(ref corrente, ref immagine, stylepath(), 0)));
             modifica.DropDownItems.Add("Ripeti", null, (s, e) => esegui(() => storia.redo(ref corrente, ref immagine, stylepath())));
+            modifica.DropDownItems.Add("Annulla immagine", null, (s, e) => { if (immagineLocale != null) esegui(() => storia.undoBitmapeditor(ref immagine, immagineLocale)); });
+            ToolStripMenuItem acquisizione = new ToolStripMenuItem("Acquisizione");
+            acquisizione.DropDownItems.Add("Scatta foto", null, (s, e) => { if (corrente != null) esegui(scattaFoto); });
+            acquisizione.DropDownItems.Add("Seleziona fotocamera", null, (s, e) => esegui(selezionaFotocamera));
+            ToolStripMenuItem live = new ToolStripMenuItem("Live view");
+            live.Click += (s, e) => { esegui(liveView); live.Checked = timerLive.Enabled; };
+            acquisizione.DropDownItems.Add(live);
+            acquisizione.DropDownItems.Add("Fuoco +", null, (s, e) => esegui(() => scelta().setStepFocusValue(50)));
+            acquisizione.DropDownItems.Add("Fuoco -", null, (s, e) => esegui(() => scelta().setStepFocusValue(-50)));
+            acquisizione.DropDownItems.Add("Avvia controller", null, (s, e) => esegui(() => scelta().startApp("command=run reversecamerasequence=false totfotocamere=1 idcamera=" + idfotocamera + " show=false timeout=30000 sizeimg=6000;4000")));
+            acquisizione.DropDownItems.Add("Chiudi controller", null, (s, e) => esegui(() => scelta().killApp()));
+            acquisizione.DropDownItems.Add("Scansione", null, (s, e) => { if (corrente != null) esegui(scansione); });
+            acquisizione.DropDownItems.Add("Calibrazione scanner", null, (s, e) => scanner.Calibrationform.Show());
             menu.Items.Add(file);
             menu.Items.Add(modifica);
+            menu.Items.Add(acquisizione);
             vista.Dock = DockStyle.Fill;
             vista.BackColor = Color.White;
             vista.Paint += disegna;
@@ -61,6 +83,8 @@ namespace gsvectAppLib
             Controls.Add(menu);
             MainMenuStrip = menu;
 
+            // The handle comes first: the listener and the scanner hand on to it through BeginInvoke.
+            CreateHandle();
             try
             {
                 ric = new ricevitore(port);
@@ -74,7 +98,33 @@ namespace gsvectAppLib
             {
                 scriviDebug("porta " + port + " non disponibile: " + ex.Message);
             }
-            FormClosed += (s, e) => ric?.chiudi();
+            scanner = new OpticalScanner(parametri.telecamereScanner, parametri.fileGrigliaScanner, false, false, 1, 4, false, true);
+            // A remote client sends "(folder,file of camera 0,…)" on its own thread.
+            scanner.parametriModificati += (s, a) =>
+            {
+                if (a.Comunicazione.Contains("(")) BeginInvoke(new Action(() => esegui(() =>
+                {
+                    scanner.parseArgsString(a.Comunicazione);
+                    unisciScansione();
+                    immagine.Bmp_pezzo = scanner._immagineUnita;
+                })));
+            };
+            timerLive.Interval = 100;
+            timerLive.Tick += (s, e) =>
+            {
+                Size reale = Size.Empty;
+                Rectangle fuoco = Rectangle.Empty;
+                liveview = scelta().imageFRomLiveview(ref reale, ref fuoco);
+                vista.Invalidate();
+            };
+            FormClosed += (s, e) =>
+            {
+                timerLive.Stop();
+                ric?.chiudi();
+                scanner.chiudiServerricezione();
+                fotocamera?.Dispose();
+                dispositivi?.Dispose();
+            };
         }
 
         void scriviDebug(string testo)
@@ -128,9 +178,100 @@ namespace gsvectAppLib
         void caricaImmagine()
         {
             immagine.Bmp_pezzo = null;
+            immagineLocale = null;
             if (string.IsNullOrEmpty(corrente.linkedIMG)) return;
             string img = Path.Combine(stylepath(), corrente.linkedIMG);
-            if (File.Exists(img)) immagine.changeimage(parametri.cartellastoria, img);
+            if (File.Exists(img)) immagineLocale = immagine.changeimage(parametri.cartellastoria, img);
+        }
+
+        /// <summary>A new photo or scan beside the piece becomes its image, as a step of the history;
+        /// Annulla immagine ends at the image that the piece had when opened (else at the first new one).</summary>
+        void nuovaImmagine(string file, int cameraid)
+        {
+            corrente.linkedIMG = Path.GetFileName(file);
+            corrente.CameraID = cameraid;
+            string copia = immagine.changeimage(parametri.cartellastoria, file);
+            if (immagineLocale == null) immagineLocale = copia;
+            storia.tempvr2(ref corrente);
+            storia.tempBitmapEditor(ref immagine, immagineLocale);
+        }
+
+        string fileAccanto(string estensione)
+        {
+            return Path.Combine(stylepath(), Path.GetFileNameWithoutExtension(corrente.filevr2) + DateTime.Now.ToString("_yyyyMMdd_HHmmss_fff") + estensione);
+        }
+
+        /// <summary>The photo arrives later, through fotoTrasferita on another thread.</summary>
+        void scattaFoto()
+        {
+            if (fotocamera == null)
+            {
+                fotocamera = new camDevice("");
+                fotocamera.fotoTrasferita += (s, a) => BeginInvoke(new Action(() => esegui(() =>
+                {
+                    if (a.Comunicazione != "foto trasferita") throw new Exception(a.Comunicazione);
+                    nuovaImmagine(fotocamera.Filetemp, fotocamera.SelectIDDevice);
+                })));
+            }
+            fotocamera.SelectIDDevice = idfotocamera;
+            fotocamera.Filetemp = fileAccanto(".jpg");
+            string errore = "";
+            if (fotocamera.capture(false, ref errore) != 0) throw new Exception(errore);
+        }
+
+        /// <summary>The cameras' chooser and live view work on one camDevice, made on first use.</summary>
+        camDevice scelta()
+        {
+            if (dispositivi == null)
+            {
+                dispositivi = new camDevice(false, false);
+                dispositivi.setSelectedDevice(idfotocamera, "", false, false);
+            }
+            return dispositivi;
+        }
+
+        void selezionaFotocamera()
+        {
+            Form f = new Form { Text = "Seleziona fotocamera", Size = new Size(300, 250), StartPosition = FormStartPosition.CenterParent };
+            ListBox lb = new ListBox { Dock = DockStyle.Fill };
+            lb.Items.AddRange(scelta().ConnectedDevice.ToArray());
+            Button ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+            f.Controls.Add(lb);
+            f.Controls.Add(ok);
+            f.AcceptButton = ok;
+            if (f.ShowDialog(this) != DialogResult.OK || lb.SelectedIndex < 0) return;
+            idfotocamera = lb.SelectedIndex;
+            dispositivi.setSelectedDevice(idfotocamera, (string)lb.SelectedItem, false, false);
+            dispositivi.setParametrionDEvice(idfotocamera, parametri.modoFuoco, parametri.compressioneImg);
+        }
+
+        void liveView()
+        {
+            if (!timerLive.Enabled)
+            {
+                scelta().startLiveviewf();
+                timerLive.Start();
+                return;
+            }
+            timerLive.Stop();
+            liveview = null;
+            scelta().stopLiveviewf();
+        }
+
+        void unisciScansione()
+        {
+            scanner.loadFrames(false);
+            scanner.unisciFramesHoriz(false);
+            scanner.aggiornaimmagineunita();
+        }
+
+        void scansione()
+        {
+            scanner.captureFrames(0);
+            unisciScansione();
+            string file = fileAccanto(".png");
+            bmpgeotrasf.saveimageprocess(scanner._immagineUnita, file);
+            nuovaImmagine(file, corrente.CameraID);
         }
 
         void apriDialogo()
@@ -187,10 +328,15 @@ namespace gsvectAppLib
         /// <summary>Draws the piece's image fitted to the window, with its outlines over it.</summary>
         void disegna(object sender, PaintEventArgs e)
         {
-            if (corrente == null) return;
+            if (liveview != null)
+            {
+                e.Graphics.DrawImage(liveview, 0, 0, liveview.Width, liveview.Height);
+                return;
+            }
             Bitmap bmp = immagine.Bmp_pezzo;
+            Contorno[] contorni = corrente != null ? corrente.cntr : new Contorno[0];
             RectangleF area = bmp != null ? new RectangleF(0, 0, bmp.Width, bmp.Height) : RectangleF.Empty;
-            foreach (Contorno c in corrente.cntr)
+            foreach (Contorno c in contorni)
                 foreach (var v in c.vertici)
                     area = area.IsEmpty ? new RectangleF(v.p.X, v.p.Y, 1, 1) : RectangleF.Union(area, new RectangleF(v.p.X, v.p.Y, 1, 1));
             if (area.IsEmpty) return;
@@ -200,7 +346,7 @@ namespace gsvectAppLib
             if (bmp != null) e.Graphics.DrawImage(bmp, 0, 0, bmp.Width, bmp.Height);
             using (Pen pen = new Pen(Color.Red, 2 / scala))
             {
-                foreach (Contorno c in corrente.cntr)
+                foreach (Contorno c in contorni)
                 {
                     PointF[] pt = c.vertici.Select(v => (PointF)v.p).ToArray();
                     if (c.Tipopoligono == Contorno.tipocontorno.testo && pt.Length > 0)

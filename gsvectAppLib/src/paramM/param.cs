@@ -19,6 +19,11 @@ namespace paramM
         public double passoSviluppo = 0;
         public bool storiaglobale = false;
         public string cartellastoria = Path.Combine(Directory.GetCurrentDirectory(), "storia");
+        public int telecamereScanner = 1;
+        /// <summary>Il file della griglia di ogni telecamera dello scanner; ##### è il suo numero.</summary>
+        public string fileGrigliaScanner = "griglia#####.txt";
+        public byte modoFuoco = 0;
+        public int compressioneImg = 0;
 
         public param(string fileparam)
         {
@@ -32,6 +37,10 @@ namespace paramM
             if ((v = leggi(testo, "passosviluppo")) != null) passoSviluppo = double.Parse(v, CultureInfo.InvariantCulture);
             if ((v = leggi(testo, "storiaglobale")) != null) storiaglobale = bool.Parse(v);
             if ((v = leggi(testo, "cartellastoria")) != null) cartellastoria = v;
+            if ((v = leggi(testo, "telecamerescanner")) != null) telecamereScanner = int.Parse(v);
+            if ((v = leggi(testo, "filegrigliascanner")) != null) fileGrigliaScanner = v;
+            if ((v = leggi(testo, "modofuoco")) != null) modoFuoco = byte.Parse(v);
+            if ((v = leggi(testo, "compressioneimg")) != null) compressioneImg = int.Parse(v);
         }
 
         static string leggi(string testo, string tag)
