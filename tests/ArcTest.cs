@@ -50,7 +50,7 @@ namespace tests
         {
             Directory.SetCurrentDirectory(d);
             File.WriteAllText(Path.Combine(d, "arc.param"), param);
-            MainFormgs form = new MainFormgs(1, Path.Combine(d, "arc.param"), port, false, false);
+            MainFormgs form = new MainFormgs(1, Path.Combine(d, "arc.param"), port, true, false);
             form.Show();
             return form;
         }
@@ -94,13 +94,10 @@ namespace tests
         [Fact]
         public void finestraLeggeParamApreAnnullaRipeti()
         {
-            string d = Comuni.NuovaCartella(), f = Path.Combine(d, "davanti.vr2"), param = Path.Combine(d, "arc.param");
+            string d = Comuni.NuovaCartella(), f = Path.Combine(d, "davanti.vr2");
             File.WriteAllText(f, PEZZO);
-            File.WriteAllText(param, "<storiaglobale>true</storiaglobale><cartellastoria>" + Path.Combine(d, "storia") + "</cartellastoria>");
-            MainFormgs form = new MainFormgs(1, param, 12050, true, false);
-            form.Show();
+            MainFormgs form = finestra(d, "<storiaglobale>true</storiaglobale><cartellastoria>" + Path.Combine(d, "storia") + "</cartellastoria>", 12050);
             Func<string> titolo = () => { Application.DoEvents(); return form.Text; };
-            Action<string> menu = voce => clic(form, voce);
             try
             {
                 Assert.Contains("debug mode", form.Text);
@@ -111,16 +108,16 @@ namespace tests
                 File.WriteAllText(f, File.ReadAllText(f).Replace("nome=Davanti", "nome=Davanti B"));
                 new CameraControl.sender().sendMessage(f, 12050);
                 Assert.True(attendi(() => titolo().EndsWith(" - Davanti B")));
-                menu("Annulla");
+                clic(form, "Annulla");
                 Assert.EndsWith(" - Davanti", titolo());
                 Assert.Contains("nome=Davanti\n", File.ReadAllText(f).Replace("\r", ""));
-                menu("Ripeti");
+                clic(form, "Ripeti");
                 Assert.EndsWith(" - Davanti B", titolo());
                 Assert.Contains("nome=Davanti B", File.ReadAllText(f));
             }
             finally { form.Close(); }
         }
-    
+
         // The frames come in a message from another program; a second list replaces the first frames.
         [Fact]
         public void scansioneRemotaNellaFinestra()
