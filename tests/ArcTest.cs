@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
@@ -10,6 +11,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using gsvectAppLib;
 using IDocumentLibraryService;
+using piece;
 using Xunit;
 
 namespace tests
@@ -158,6 +160,46 @@ namespace tests
                 clic(form, "Annulla");
                 Assert.Equal(Color.Red.ToArgb(), punto(form));
                 Assert.Contains("linkedIMG=a.png", File.ReadAllText(f));
+            }
+            finally { form.Close(); }
+        });
+
+        // Apri log offers the piece's two snapshots in .tm and no picture; the earlier one becomes the next step.
+        [Fact]
+        public void apriLogStoriaGlobale() => Comuni.SuThread(() =>
+        {
+            string d = Comuni.NuovaCartella(), f = Path.Combine(d, "davanti.vr2"), tm = Path.Combine(d, ".tm");
+            File.WriteAllText(f, PEZZO);
+            MainFormgs form = finestra(d, "<storiaglobale>true</storiaglobale>", 12054);
+            Func<string> titolo = () => { Application.DoEvents(); return form.Text; };
+            string[] voci = null;
+            try
+            {
+                new CameraControl.sender().sendMessage(f, 12054);
+                Assert.True(attendi(() => titolo().EndsWith(" - Davanti")));
+                File.WriteAllText(f, File.ReadAllText(f).Replace("nome=Davanti", "nome=Davanti B"));
+                new CameraControl.sender().sendMessage(f, 12054);
+                Assert.True(attendi(() => titolo().EndsWith(" - Davanti B")));
+                File.WriteAllText(Path.Combine(tm, "tmpEditorBit0"), "");
+                File.WriteAllText(Path.Combine(tm, "bck0.png"), "");
+                ModsTest.guida(m => ((Button)m.CancelButton).PerformClick());
+                clic(form, "Apri log");
+                Assert.EndsWith(" - Davanti B", titolo());
+                Poligono p = new Poligono();
+                p.load(f, false, CultureInfo.CurrentCulture.NumberFormat);
+                ModsTest.guida(m =>
+                {
+                    ListBox lb = m.Controls.OfType<ListBox>().First();
+                    voci = lb.Items.Cast<string>().ToArray();
+                    lb.SelectedIndex = Array.IndexOf(voci, p.prevfiletimeMachine);
+                    ((Button)m.AcceptButton).PerformClick();
+                });
+                clic(form, "Apri log");
+                Assert.Equal(new[] { p.prevfiletimeMachine, p.currentfiletimeMachine }.OrderBy(v => v), voci);
+                Assert.EndsWith(" - Davanti", titolo());
+                Assert.Contains("nome=Davanti\n", File.ReadAllText(f));
+                clic(form, "Annulla");
+                Assert.EndsWith(" - Davanti B", titolo());
             }
             finally { form.Close(); }
         });

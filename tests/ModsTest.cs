@@ -154,23 +154,6 @@ namespace tests
         }
 
         [Fact]
-        public void openLogDialog() => Comuni.SuThread(() =>
-        {
-            string d = Comuni.NuovaCartella(), b = Path.Combine(d, "b.log");
-            File.WriteAllText(Path.Combine(d, "a.log"), "a");
-            File.WriteAllText(b, "b");
-            mods.mods m = new mods.mods(d, null);
-            guida(f =>
-            {
-                f.Controls.OfType<ListBox>().First().SelectedIndex = 1;
-                ((Button)f.AcceptButton).PerformClick();
-            });
-            Assert.Equal(b + "|" + File.GetLastWriteTime(b), m.openLogDialog());
-            guida(f => ((Button)f.CancelButton).PerformClick());
-            Assert.Equal("|", m.openLogDialog());
-        });
-
-        [Fact]
         public void sommaAreeBlock()
         {
             Poligono p = pezzo(Comuni.NuovaCartella(), PEZZO + MISURE);

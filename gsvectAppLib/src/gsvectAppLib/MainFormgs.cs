@@ -23,7 +23,6 @@ namespace gsvectAppLib
     {
         paramM.param parametri;
         gestioneStoriaModifiche storia;
-        mods.mods modifiche;
         bckimage immagine = new bckimage();
         ricevitore ric;
         List<Poligono> pezzi = new List<Poligono>();
@@ -47,7 +46,6 @@ namespace gsvectAppLib
             Size = new Size(900, 650);
             parametri = new paramM.param(paramFile);
             storia = new gestioneStoriaModifiche(parametri.cartellastoria, parametri.storiaglobale);
-            modifiche = new mods.mods(parametri.cartellastoria, parametri);
 
             MenuStrip menu = new MenuStrip();
             ToolStripMenuItem file = new ToolStripMenuItem("File");
@@ -306,11 +304,13 @@ namespace gsvectAppLib
             if (f != null) esegui(() => toCsv.elementlist(pezzi, f, null, parametri, false));
         }
 
-        /// <summary>The chosen snapshot's content becomes the current piece's next step.</summary>
+        /// <summary>The chosen snapshot's content becomes the current piece's next step. The snapshots
+        /// are where the history keeps them: in .tm beside the piece with the global history.</summary>
         void apriLog()
         {
             if (corrente == null) return;
-            string scelta = modifiche.openLogDialog().Split('|')[0];
+            string cartella = parametri.storiaglobale ? Path.Combine(stylepath(), ".tm") : parametri.cartellastoria;
+            string scelta = new mods.mods(cartella, parametri).openLogDialog().Split('|')[0];
             if (scelta == "") return;
             esegui(() =>
             {
