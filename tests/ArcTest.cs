@@ -57,6 +57,22 @@ namespace tests
             return form;
         }
 
+        static string titolo(Form form)
+        {
+            Application.DoEvents();
+            return form.Text;
+        }
+
+        // The piece reaches the window on its port, then again changed by hand: the change becomes the next step.
+        static void apriEModifica(Form form, string f, int port)
+        {
+            new CameraControl.sender().sendMessage(f, port);
+            Assert.True(attendi(() => titolo(form).EndsWith(" - Davanti")));
+            File.WriteAllText(f, File.ReadAllText(f).Replace("nome=Davanti", "nome=Davanti B"));
+            new CameraControl.sender().sendMessage(f, port);
+            Assert.True(attendi(() => titolo(form).EndsWith(" - Davanti B")));
+        }
+
         [Fact]
         public void secondoAvvioInoltraIlPezzoAllaPrimaFinestra()
         {
@@ -99,22 +115,16 @@ namespace tests
             string d = Comuni.NuovaCartella(), f = Path.Combine(d, "davanti.vr2");
             File.WriteAllText(f, PEZZO);
             MainFormgs form = finestra(d, "<storiaglobale>true</storiaglobale><cartellastoria>" + Path.Combine(d, "storia") + "</cartellastoria>", 12050);
-            Func<string> titolo = () => { Application.DoEvents(); return form.Text; };
             try
             {
                 Assert.Contains("debug mode", form.Text);
-                new CameraControl.sender().sendMessage(f, 12050);
-                Assert.True(attendi(() => titolo().EndsWith(" - Davanti")));
+                apriEModifica(form, f, 12050);
                 Assert.True(Directory.Exists(Path.Combine(d, ".tm")));
-                // The file changed by hand and sent again becomes the next step.
-                File.WriteAllText(f, File.ReadAllText(f).Replace("nome=Davanti", "nome=Davanti B"));
-                new CameraControl.sender().sendMessage(f, 12050);
-                Assert.True(attendi(() => titolo().EndsWith(" - Davanti B")));
                 clic(form, "Annulla");
-                Assert.EndsWith(" - Davanti", titolo());
+                Assert.EndsWith(" - Davanti", titolo(form));
                 Assert.Contains("nome=Davanti\n", File.ReadAllText(f).Replace("\r", ""));
                 clic(form, "Ripeti");
-                Assert.EndsWith(" - Davanti B", titolo());
+                Assert.EndsWith(" - Davanti B", titolo(form));
                 Assert.Contains("nome=Davanti B", File.ReadAllText(f));
             }
             finally { form.Close(); }
@@ -171,20 +181,15 @@ namespace tests
             string d = Comuni.NuovaCartella(), f = Path.Combine(d, "davanti.vr2"), tm = Path.Combine(d, ".tm");
             File.WriteAllText(f, PEZZO);
             MainFormgs form = finestra(d, "<storiaglobale>true</storiaglobale>", 12054);
-            Func<string> titolo = () => { Application.DoEvents(); return form.Text; };
             string[] voci = null;
             try
             {
-                new CameraControl.sender().sendMessage(f, 12054);
-                Assert.True(attendi(() => titolo().EndsWith(" - Davanti")));
-                File.WriteAllText(f, File.ReadAllText(f).Replace("nome=Davanti", "nome=Davanti B"));
-                new CameraControl.sender().sendMessage(f, 12054);
-                Assert.True(attendi(() => titolo().EndsWith(" - Davanti B")));
+                apriEModifica(form, f, 12054);
                 File.WriteAllText(Path.Combine(tm, "tmpEditorBit0"), "");
                 File.WriteAllText(Path.Combine(tm, "bck0.png"), "");
                 ModsTest.guida(m => ((Button)m.CancelButton).PerformClick());
                 clic(form, "Apri log");
-                Assert.EndsWith(" - Davanti B", titolo());
+                Assert.EndsWith(" - Davanti B", titolo(form));
                 Poligono p = new Poligono();
                 p.load(f, false, CultureInfo.CurrentCulture.NumberFormat);
                 ModsTest.guida(m =>
@@ -196,10 +201,10 @@ namespace tests
                 });
                 clic(form, "Apri log");
                 Assert.Equal(new[] { p.prevfiletimeMachine, p.currentfiletimeMachine }.OrderBy(v => v), voci);
-                Assert.EndsWith(" - Davanti", titolo());
+                Assert.EndsWith(" - Davanti", titolo(form));
                 Assert.Contains("nome=Davanti\n", File.ReadAllText(f));
                 clic(form, "Annulla");
-                Assert.EndsWith(" - Davanti B", titolo());
+                Assert.EndsWith(" - Davanti B", titolo(form));
             }
             finally { form.Close(); }
         });
