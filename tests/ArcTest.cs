@@ -174,7 +174,8 @@ namespace tests
             finally { form.Close(); }
         });
 
-        // Apri log offers the piece's two snapshots in .tm and no picture; the earlier one becomes the next step.
+        // Apri log offers the piece's snapshots in .tm, oldest first with their times, and no picture; the first one becomes the next step.
+        // The last one written is named so that it sorts first by name.
         [Fact]
         public void apriLogStoriaGlobale() => Comuni.SuThread(() =>
         {
@@ -192,15 +193,17 @@ namespace tests
                 Assert.EndsWith(" - Davanti B", titolo(form));
                 Poligono p = new Poligono();
                 p.load(f, false, CultureInfo.CurrentCulture.NumberFormat);
+                string[] nomi = { p.prevfiletimeMachine, p.currentfiletimeMachine, "tmp" + p.globalid + "-0" };
+                File.WriteAllText(Path.Combine(tm, nomi[2]), File.ReadAllText(Path.Combine(tm, nomi[1])));
                 ModsTest.guida(m =>
                 {
                     ListBox lb = m.Controls.OfType<ListBox>().First();
                     voci = lb.Items.Cast<string>().ToArray();
-                    lb.SelectedIndex = Array.IndexOf(voci, p.prevfiletimeMachine);
+                    lb.SelectedIndex = 0;
                     ((Button)m.AcceptButton).PerformClick();
                 });
                 clic(form, "Apri log");
-                Assert.Equal(new[] { p.prevfiletimeMachine, p.currentfiletimeMachine }.OrderBy(v => v), voci);
+                Assert.Equal(nomi.Select(n => File.GetLastWriteTime(Path.Combine(tm, n)) + "  " + n), voci);
                 Assert.EndsWith(" - Davanti", titolo(form));
                 Assert.Contains("nome=Davanti\n", File.ReadAllText(f));
                 clic(form, "Annulla");

@@ -4,7 +4,8 @@ using System.Windows.Forms;
 
 namespace imgbck
 {
-    /// <summary>Elenca le istantanee dei pezzi (tmp&lt;globalid&gt;-&lt;passo&gt;) di una cartella; con OK _resultString è "percorso|ultima modifica".
+    /// <summary>Elenca le istantanee dei pezzi (tmp&lt;globalid&gt;-&lt;passo&gt;) di una cartella, dalla più vecchia, ognuna con l'ora in cui è stata scritta;
+    /// con OK _resultString è "percorso|ultima modifica".
     /// Le copie delle immagini (bck…) e i passi delle immagini (tmpEditorBit…) non sono pezzi e non si elencano.</summary>
     public class openLOGForm : Form
     {
@@ -15,8 +16,8 @@ namespace imgbck
         public openLOGForm(string directory, paramM.param parametri)
         {
             Text = "Apri log";
-            files = Directory.Exists(directory) ? Directory.GetFiles(Path.GetFullPath(directory), "tmp*-*").OrderBy(f => f).ToArray() : new string[0];
-            lista.Items.AddRange(files.Select(f => (object)Path.GetFileName(f)).ToArray());
+            files = Directory.Exists(directory) ? Directory.GetFiles(Path.GetFullPath(directory), "tmp*-*").OrderBy(File.GetLastWriteTime).ToArray() : new string[0];
+            lista.Items.AddRange(files.Select(f => (object)(File.GetLastWriteTime(f) + "  " + Path.GetFileName(f))).ToArray());
             lista.SetBounds(8, 8, 300, 200);
             Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
             ok.SetBounds(152, 216, 75, 25);
