@@ -77,12 +77,32 @@ namespace tests
             os.setParam(0, "pointtopaste", "{X=12, Y=7}");
             Assert.Equal(new Rectangle(294, -3, 1934, 1536), os.getCutArea(0));
             Assert.Equal(new Point(12, 7), os.getPointtopaste(0));
-            os.setCutArea(0, new Rectangle(0, 0, 60, 40));
+            os.setCutArea(0, new Rectangle(20, 0, 40, 40));
             os.captureFrames(0);
             os.loadFrames(false);
             Assert.Equal(new Rectangle(0, 0, 50, 40), os.getFrameSize(0));
             Assert.Equal(new Rectangle(0, 0, 50, 40), os.getCutArea(0));
+            // one that can't be read: the whole frame too, not one pixel
+            os.setParam(0, "cutarea", "");
+            os.loadFrames(false);
+            Assert.Equal(new Rectangle(0, 0, 50, 40), os.getFrameSize(0));
         }
+
+        // No file for camera 1, or the dialog cancelled: no frame, and no joined image.
+        [Fact]
+        public void telecameraSenzaFrame() => Comuni.SuThread(() =>
+        {
+            OpticalScanner os = scanner(2, false, img(50, 40, Color.Red));
+            Assert.Null(scansiona(os));
+            Assert.NotNull(os.getFrame(0, 0));
+            Assert.Null(os.getFrame(1, 0));
+            // an empty folder: Mono's dialog hangs when cancelled while it lists the files
+            os.Pathtemp = Path.Combine(d, "vuota");
+            os.captureFrames(0);
+            ModsTest.guida(m => ((Button)m.CancelButton).PerformClick());
+            os.loadFrames(0, true);
+            Assert.Null(os.getFrame(0, 0));
+        });
 
         [Fact]
         public void valoriSalvatiPerTutteERiletti()

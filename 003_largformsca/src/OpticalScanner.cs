@@ -120,6 +120,10 @@ namespace largformsca
             clientmessageHandlerNetTcpBindingclient.ReceiveTimeout = ts;
             clientmessageHandlerNetTcpBindingclient.Security.Mode = SecurityMode.None;
 
+            if (scf != null)
+            {
+                scf.Abort();
+            }
             scf = new ChannelFactory<IimagesScansionService>(clientmessageHandlerNetTcpBindingclient, serviceAdd);
             IimagesScansionService ics = scf.CreateChannel();
             return ics;
@@ -263,9 +267,9 @@ namespace largformsca
 
         static Rectangle crect(String co)
         {
-            //{X=294,Y=0,Width=1934,Height=1536}
+            //{X=294,Y=0,Width=1934,Height=1536}; one that can't be read gives an empty area
             Point p1 = new Point(0, 0);
-            Point p2 = new Point(1, 1);
+            Point p2 = new Point(0, 0);
 
             try
             {
@@ -423,7 +427,7 @@ namespace largformsca
             {
                 return null;
             }
-            else if (_imageCameras.Count > 0)
+            else if (_imageCameras.Count > 0 && !_imageCameras.Contains(null))
             {
                 int w = _imageCameras[0].Width;
                 int h = _imageCameras[0].Height;
@@ -473,10 +477,15 @@ namespace largformsca
                     }
                     n1bmp.SetResolution(_imageCameras[i].HorizontalResolution, _imageCameras[i].VerticalResolution);
                     g1.DrawImage(n1bmp, p);
+                    if (n1bmp != _imageCameras[i])
+                    {
+                        n1bmp.Dispose();
+                    }
 
 
 
                 }
+                g1.Dispose();
                 return bmp;
             }
             else

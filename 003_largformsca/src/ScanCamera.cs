@@ -82,19 +82,24 @@ namespace largformsca
         public void loadSingleFrame(string path)
         {
             Bitmap bmp = new Bitmap(path);
+            Bitmap bmpfile = bmp;
             if (bmp.PixelFormat == PixelFormat.Format8bppIndexed)
             {
                 bmp = bmpgeotrasf.to24bit(bmp);
             }
             string co = getParam("cutarea");
             Rectangle _cutArea = crect(co);
-            if (!((_cutArea.Width >= 1) && ((_cutArea.Height <= bmp.Height)) && (_cutArea.Width <= bmp.Width)))
+            if (!((_cutArea.Width >= 1) && (_cutArea.Height >= 1) && new Rectangle(0, 0, bmp.Width, bmp.Height).Contains(_cutArea)))
             {
                 _cutArea = new Rectangle(0, 0, bmp.Width, bmp.Height);
                 setParam("cutarea", _cutArea.ToString());
             }
+            Bitmap bmpintera = bmp;
             bmp = bmp.Clone(_cutArea, bmp.PixelFormat);
+            bmpintera.Dispose();
+            bmpfile.Dispose();
             _frames.Add((Bitmap)bmp.Clone());
+            bmp.Dispose();
         }
         public void loadimageframes(int id, string path, string extention,bool opendialog)
         {
@@ -118,6 +123,11 @@ namespace largformsca
                 ph = Directory.GetFiles(path, "*." + extention);
                 Array.Sort(ph);
             }
+            }
+            // A cancelled dialog, or a folder with no file for this camera, leaves it with no frames.
+            if (ph.Length == 0 || (!opendialog && ph.Length <= id))
+            {
+                return;
             }
             pth = opendialog ? ph[0] : ph[id];
             loadSingleFrame(pth);
@@ -173,9 +183,9 @@ namespace largformsca
         }
         static Rectangle crect(String co)
         {
-            //{X=294,Y=0,Width=1934,Height=1536}
+            //{X=294,Y=0,Width=1934,Height=1536}; one that can't be read gives an empty area
             Point p1 = new Point(0, 0);
-            Point p2 = new Point(1, 1);
+            Point p2 = new Point(0, 0);
 
             try
             {
@@ -273,14 +283,26 @@ namespace largformsca
                     }
                     nbmp.SetResolution(framesDaUnire[i].HorizontalResolution, framesDaUnire[i].VerticalResolution);
                     g1.DrawImage(nbmp, new System.Drawing.PointF((float)(i * cutareafinale.Width), (float)0));
+                    if (nbmp != framesDaUnire[i])
+                    {
+                        nbmp.Dispose();
+                    }
 
                 }
+                g1.Dispose();
 
                 if (bmp.PixelFormat != PixelFormat.Format24bppRgb)
                 {
+                    Bitmap bmpunita = bmp;
                     bmp = bmpgeotrasf.to24bit(bmp);
+                    bmpunita.Dispose();
                 }
+                Bitmap bmpdistorta = bmp;
                 bmp = removedistortion(bmp, 0);
+                if (bmp != bmpdistorta)
+                {
+                    bmpdistorta.Dispose();
+                }
                 
                 return bmp;
             }

@@ -39,6 +39,9 @@ namespace largformsca
             clientmessageHandlerNetTcpBindingclient.SendTimeout = new TimeSpan(1, 10, 0);
             clientmessageHandlerNetTcpBindingclient.ReceiveTimeout = new TimeSpan(1, 10, 0);
             clientmessageHandlerNetTcpBindingclient.Security.Mode = SecurityMode.None;
+            // The service's clients are on this machine: it listens only on the address's own host, localhost
+            // (Mono's WCF ignores this and listens on every address).
+            clientmessageHandlerNetTcpBindingclient.HostNameComparisonMode = HostNameComparisonMode.Exact;
 
 
             serverricezionedati = new ServiceHost(osca);

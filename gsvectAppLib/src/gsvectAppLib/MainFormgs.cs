@@ -267,6 +267,8 @@ namespace gsvectAppLib
         {
             scanner.captureFrames(0);
             unisciScansione();
+            // A camera without its frame gives no joined image.
+            if (scanner._immagineUnita == null) throw new Exception("nessuna immagine dallo scanner");
             string file = fileAccanto(".png");
             bmpgeotrasf.saveimageprocess(scanner._immagineUnita, file);
             nuovaImmagine(file, corrente.CameraID);
