@@ -89,6 +89,13 @@ namespace tests
                 Assert.True(attendi(() => { Process p = arc(d, f); p.WaitForExit(); return p.ExitCode == 0; }));
                 Assert.True(attendi(() => log.Contains("aperto: " + f)), log);
                 Assert.Contains("ricevuto: " + f, log);
+                // the port may come as an argument of its own
+                string f2 = Path.Combine(d, "dietro.vr2");
+                File.WriteAllText(f2, PEZZO);
+                Process secondo = arc(d, "-port 12000 " + f2);
+                secondo.WaitForExit();
+                Assert.Equal(0, secondo.ExitCode);
+                Assert.True(attendi(() => log.Contains("aperto: " + f2)), log);
             }
             finally { primo.Kill(); }
         }

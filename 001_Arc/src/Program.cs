@@ -70,14 +70,20 @@ namespace Arc
                 // another copy exists.
                 if (procesList.Count >= 2)
                     {
-                    // iporparam ends at the last argument without "-port". If every argument has
-                    // "-port", it stays 0. The port text is the rest of that argument, e.g. "-port
-                    // 12001" gives 12001.
+                    // iporparam ends at the last argument without "-port", other than the port number.
+                    // If every argument has "-port", it stays 0. The port text is the rest of that
+                    // argument, e.g. "-port 12001" gives 12001, else the next argument.
                     for (int i = 0; i < args.Length; i++)
                         {
                         if (args[i].Contains("-port"))
                             {
-                            port = int.Parse(args[i].Replace("-port", "").Trim());
+                            string porta = args[i].Replace("-port", "").Trim();
+                            if (porta == "" && i + 1 < args.Length)
+                                {
+                                porta = args[++i];
+                                }
+                            port = int.Parse(porta);
+                            continue;
                             }
                         if (!args[i].Contains("-port"))
                             iporparam = i;
