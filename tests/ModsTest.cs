@@ -72,6 +72,15 @@ namespace tests
             Assert.True(st.redo(ref p, ref b, d));
             Assert.Contains("v=400;0", File.ReadAllText(p.filevr2));
             Assert.False(st.redo(ref p, ref b, d));
+            // a new step after undo takes the place of the undone ones
+            st.undo(ref p, ref b, d, 0);
+            st.undo(ref p, ref b, d, 0);
+            p.cntr[0].vertici[1].p.X = 500;
+            st.tempvr2(ref p);
+            Assert.False(st.redo(ref p, ref b, d));
+            st.undo(ref p, ref b, d, 0);
+            Assert.True(st.redo(ref p, ref b, d));
+            Assert.Contains("v=500;0", File.ReadAllText(p.filevr2));
             p.nome = " ";
             Assert.False(st.tempvr2(ref p));
         }
@@ -92,6 +101,10 @@ namespace tests
             Assert.True(st.redo(ref p, ref b, stile));
             Assert.True(st.redo(ref p, ref b, stile));
             Assert.Contains("v=400;0", File.ReadAllText(p.filevr2));
+            Assert.False(st.redo(ref p, ref b, stile));
+            st.undo(ref p, ref b, stile, 0);
+            p.cntr[0].vertici[1].p.X = 500;
+            st.tempvr2(ref p);
             Assert.False(st.redo(ref p, ref b, stile));
         }
 
@@ -114,8 +127,9 @@ namespace tests
             Assert.Equal(Color.Blue.ToArgb(), b.Bmp_pezzo.GetPixel(0, 0).ToArgb());
             Assert.Equal(locale, st.undoBitmapeditor(ref b, locale));
             Assert.Equal(Color.Red.ToArgb(), b.Bmp_pezzo.GetPixel(0, 0).ToArgb());
-            // steps 1 and 2 are kept
+            // steps 1 and 2 are kept, and undo goes back past them
             Assert.EndsWith("tmpEditorBit3", st.tempBitmapEditor(ref b, locale));
+            Assert.Equal(locale, st.undoBitmapeditor(ref b, locale));
         }
 
         [Fact]
@@ -145,7 +159,7 @@ namespace tests
         public void elementlistInPollici()
         {
             string d = Comuni.NuovaCartella(), csv = Path.Combine(d, "el.csv");
-            toCsv.elementlist(new List<Poligono> { pezzo(d, PEZZO + MISURE) }, csv, null,
+            toCsv.elementlist(new List<Poligono> { pezzo(d, PEZZO + MISURE + "contorno=5\ntipo=linea\nv=0;0\n") }, csv, null,
                 parametri(d, "<unitamisura>inch</unitamisura><decimalimisura>1</decimalimisura>"), false);
             string[] r = File.ReadAllLines(csv);
             Assert.Matches("^Manica;;.+;1;$", r[2]);

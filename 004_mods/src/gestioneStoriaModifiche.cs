@@ -20,6 +20,8 @@ namespace mods
         string _pathtemp;
         int cont_undo;
         int cont_undo_editor = -1;
+        // The index before each saved bitmap step, so undo goes back past the files that a save skips.
+        Stack<int> prec_undo_editor = new Stack<int>();
         bool _global;
         int maxundo = 0;
         string filetm;
@@ -62,6 +64,7 @@ namespace mods
             }
             cont_undo = -1;
             cont_undo_editor = -1;
+            prec_undo_editor.Clear();
             maxundo = 0;
         }
         #region funzioni per modifica livello 2D
@@ -86,13 +89,21 @@ namespace mods
                 // sessions can write into the same shared folder.
                 filetm = "tmp" + pezzo.globalid + "-"+ Guid.NewGuid().ToString();
             }
+            else
+            {
+                // A new step after undo takes the place of the undone ones: its snapshot is written
+                // anew and the next one is dropped, so redo ends here.
+                File.Delete(_pathtemp + "\\" + filetm);
+                File.Delete(_pathtemp + "\\tmp" + pezzo.globalid + "-" + (cont_undo + 1).ToString());
+            }
 
             if (!File.Exists(_pathtemp + "\\" + filetm))
             {
                 // Shifts the chain current to previous before saving, so undo can find the prior
-                // snapshot by name.
+                // snapshot by name; a new step has no next one, so redo ends here.
                 pezzo.prevfiletimeMachine = pezzo.currentfiletimeMachine;
                 pezzo.currentfiletimeMachine = filetm;
+                pezzo.nextfiletimeMachine = "";
                 pezzo.savep(_pathtemp + "\\" + filetm,nfi.NumberDecimalSeparator);
 
             }
@@ -154,6 +165,7 @@ namespace mods
                         // before the image change is dropped.
                         cont_undo = -1;
                         cont_undo_editor = -1;
+                        prec_undo_editor.Clear();
                         maxundo = 0;
                         // The path is joined with two backslashes; Windows tolerates the doubled
                         // separator.
@@ -226,6 +238,7 @@ namespace mods
                     bcki.Bmp_pezzo = null;
                     cont_undo = -1;
                     cont_undo_editor = -1;
+                    prec_undo_editor.Clear();
                     maxundo = 0;
                     if (File.Exists(stylepath + "\\\\" + pezzo.linkedIMG))
                     {
@@ -241,7 +254,7 @@ namespace mods
         public String undoBitmapeditor(ref bckimage bcki,string _localTempImgFilePath)
         {
             //ripristino versione precedente (bitmap)
-            cont_undo_editor--;
+            cont_undo_editor = prec_undo_editor.Count > 0 ? prec_undo_editor.Pop() : cont_undo_editor - 1;
             // Index 0 is never read back as a file: reaching it or below falls back to the
             // original local image and pins the counter at 0.
             if (cont_undo_editor > 0)
@@ -263,6 +276,7 @@ namespace mods
         }
         public string tempBitmapEditor(ref bckimage bcki,string _localTempImgFilePath)
         {
+            prec_undo_editor.Push(cont_undo_editor);
             cont_undo_editor++;
                 string filename = _pathtemp + "\\tmpEditorBit" + cont_undo_editor.ToString();
                 // Skips indexes whose file already exists, so a save never overwrites an earlier

@@ -174,10 +174,9 @@ namespace mods
                             // Label text goes out unescaped, so a semicolon in it splits the row.
                             lastline = ";testo;" + item.str + ";;" + item._id.ToString() + "; " + item.BLOCK + ";";
                             break;                        
-                        // Other outline types rewrite the previous line, so they write a second
-                        // copy of it.
+                        // Other outline types write no line.
                         default:
-                            break;
+                            continue;
                     }
                     l.WriteLine(lastline);
                 }
