@@ -145,11 +145,14 @@ namespace tests
         public void unSecondoAvvioPassaIlComandoAlPrimo()
         {
             string d = cartella("Canon EOS 5D");
-            Process primo = avvia(d, "idcamera=22 timeout=2000 sizeimg=60;40", false);
+            Process primo = avvia(d, "idcamera=22 timeout=3000 sizeimg=60;40", false);
             attendiFoto(d, 1);
+            // camera 2 is another camera
+            Process due = avvia(d, "idcamera=2 timeout=1000 sizeimg=60;40", true);
             Assert.Contains("running 2 processi", avvia(d, "idcamera=22 sizeimg=60;40", true).StandardOutput.ReadToEnd());
+            Assert.Contains("run!!!", due.StandardOutput.ReadToEnd());
             Assert.True(primo.WaitForExit(10000));
-            Assert.Equal(2, Directory.GetFiles(Path.Combine(d, "foto")).Length);
+            Assert.Equal(3, Directory.GetFiles(Path.Combine(d, "foto")).Length);
         }
 
         [Fact]

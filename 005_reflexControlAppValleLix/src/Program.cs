@@ -151,14 +151,14 @@ namespace reflexControlAppValleLix
             List<string> processName2 = new List<string>();
 
             // WMI lists every process on the machine. This copy is counted too when its own
-            // command line holds the same idcamera text.
+            // command line holds the same idcamera argument (idcamera=1 is not idcamera=10).
             var searcher = new ManagementClass("Win32_Process");
             foreach (ManagementObject process in searcher.GetInstances())
             {
                 if (process["Name"].Equals(processName))
                 {
                     string p = (string)process["CommandLine"];
-                    if (p.Contains("idcamera=" + idcamera.ToString()))
+                    if (Array.IndexOf(p.Split(' '), "idcamera=" + idcamera.ToString()) >= 0)
                     {
                         processName2.Add(((string)process["Name"]));
                         alreadyRunning = true;
