@@ -39,12 +39,14 @@ namespace System.Management
         public ManagementException(string message) : base(message) { }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         readonly List<ManagementObject> oggetti;
         internal ManagementObjectCollection(List<ManagementObject> oggetti) { this.oggetti = oggetti; }
         public int Count { get { return oggetti.Count; } }
         public IEnumerator GetEnumerator() { return oggetti.GetEnumerator(); }
+        /// <summary>Holds nothing to release here.</summary>
+        public void Dispose() { }
     }
 
     public class ManagementClass
@@ -82,10 +84,12 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         readonly string query;
         public ManagementObjectSearcher(string queryString) { query = queryString; }
+        /// <summary>Holds nothing to release here.</summary>
+        public void Dispose() { }
 
         public ManagementObjectCollection Get()
         {

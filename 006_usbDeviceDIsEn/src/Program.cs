@@ -6,7 +6,7 @@ namespace usbDeviceDIsEn
 {
     class Program
     {
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
             int exit = 0;
 
@@ -87,7 +87,10 @@ namespace usbDeviceDIsEn
                     exit = -1;
                     System.Console.WriteLine("no " + exit.ToString());
                 }
+                queryCollection.Dispose();
+                query.Dispose();
             }
+            return exit;
 
         }
 
