@@ -82,10 +82,11 @@ namespace largformsca
         public void loadSingleFrame(string path)
         {
             Bitmap bmp = new Bitmap(path);
-            Bitmap bmpfile = bmp;
             if (bmp.PixelFormat == PixelFormat.Format8bppIndexed)
             {
+                Bitmap bmpfile = bmp;
                 bmp = bmpgeotrasf.to24bit(bmp);
+                bmpfile.Dispose();
             }
             string co = getParam("cutarea");
             Rectangle _cutArea = crect(co);
@@ -97,7 +98,6 @@ namespace largformsca
             Bitmap bmpintera = bmp;
             bmp = bmp.Clone(_cutArea, bmp.PixelFormat);
             bmpintera.Dispose();
-            bmpfile.Dispose();
             _frames.Add((Bitmap)bmp.Clone());
             bmp.Dispose();
         }
