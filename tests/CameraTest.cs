@@ -54,7 +54,7 @@ namespace tests
             Assert.False(cd.setSelectedDevice(2, "", false, false));
             Assert.True(cd.setSelectedDevice(0, "", false, false));
             Assert.Equal("Nikon D850", cd.SelectDevice);
-            cd.setParametrionDEvice(0, 2, 3);
+            cd.setParametriOnDevice(0, 2, 3);
             Assert.Equal(2, cd.Cc.ConnectedDevices[0].FocusMode);
             Assert.Equal(3, cd.Cc.ConnectedDevices[0].CompressionSetting);
         }
@@ -109,13 +109,13 @@ namespace tests
             Size reale = Size.Empty;
             Rectangle fuoco = default;
             Func<Bitmap, int> segno = b => Enumerable.Range(0, b.Width).First(x => b.GetPixel(x, b.Height - 1).ToArgb() == Color.Red.ToArgb());
-            int x0 = segno(cd.imageFRomLiveview(ref reale, ref fuoco));
+            int x0 = segno(cd.imageFromLiveview(ref reale, ref fuoco));
             Assert.Equal(new Size(1500, 1000), reale);
             Assert.Equal(new Rectangle(675, 450, 150, 100), fuoco);
             cd.setStepFocusValue(100);
-            Assert.Equal(x0 + 32, segno(cd.imageFRomLiveview(ref reale, ref fuoco)));
+            Assert.Equal(x0 + 32, segno(cd.imageFromLiveview(ref reale, ref fuoco)));
             cd.stopLiveviewf();
-            Assert.Null(cd.imageFRomLiveview(ref reale, ref fuoco));
+            Assert.Null(cd.imageFromLiveview(ref reale, ref fuoco));
         }
 
         [Fact]

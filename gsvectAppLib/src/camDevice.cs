@@ -57,7 +57,7 @@ public class fotoTrasferitaEventArgs : EventArgs
     int _selectIDDevice;
     byte _focusMode;
 
-    private void scanForDEvice(bool supportWia, bool reverseList)
+    private void scanForDevice(bool supportWia, bool reverseList)
     {
         // Each entry is (display name, "nikon" or "canon", index within that vendor's own list).
         // The third item is the position inside the vendor's list, not inside this combined list,
@@ -87,7 +87,7 @@ public class fotoTrasferitaEventArgs : EventArgs
         devices = new List<Tuple<string, string, int>>();
         cc = new reflexControlnk.CAmeraControlNK();
         ccm = new CameraControl.CameraControlMain("", 1, 0, false, false, 30000, 6100, 4100);
-        scanForDEvice(supportWia, reverseList);
+        scanForDevice(supportWia, reverseList);
     }
 
     /// <summary>
@@ -114,10 +114,10 @@ public class fotoTrasferitaEventArgs : EventArgs
     /// The return code comes straight from cc.Capture; the photo arrives later through
     /// Cc_PhotoCaptured.
     /// </summary>
-    public int capture(bool setParamOnDEvice, ref string errorMessage)
+    public int capture(bool setParamOnDevice, ref string errorMessage)
     {
 
-        int i = cc.Capture(_focusMode, setParamOnDEvice, _selectIDDevice, ref errorMessage);
+        int i = cc.Capture(_focusMode, setParamOnDevice, _selectIDDevice, ref errorMessage);
 
         Console.WriteLine("capture result = " + i);
         return i;
@@ -184,16 +184,16 @@ public class fotoTrasferitaEventArgs : EventArgs
         }
     }
 
-    public void getConnectDEvice(bool supportWia, bool reverseList)
+    public void getConnectDevice(bool supportWia, bool reverseList)
     {
         cc.getConnectDevices(supportWia, reverseList);
     }
 
-    public bool setSelectedDevice(int idDevice, string selectDEviceName, bool supportWia, bool reverseList)
+    public bool setSelectedDevice(int idDevice, string selectDeviceName, bool supportWia, bool reverseList)
     {
 
         _selectIDDevice = idDevice;
-        _selectDevice = selectDEviceName;
+        _selectDevice = selectDeviceName;
         int index = _selectIDDevice;
         if (devices == null) return false;
         if (devices.Count > 0)
@@ -204,7 +204,7 @@ public class fotoTrasferitaEventArgs : EventArgs
         }
         else
         {
-            scanForDEvice(supportWia, reverseList);
+            scanForDevice(supportWia, reverseList);
             index = _selectIDDevice;
             if (index >= 0 && index < devices.Count)
                 _selectDevice = devices[index].Item1;
@@ -222,13 +222,13 @@ public class fotoTrasferitaEventArgs : EventArgs
             if (devices[index].Item2 == "nikon")
             {
                 // Item3 indexes cc.ConnectedDevices, which must still be in the same order as when
-                // scanForDEvice ran, or a different camera is connected.
+                // scanForDevice ran, or a different camera is connected.
                 cc.NewCameraConnected(cc.ConnectedDevices[devices[index].Item3]);
 
             }
             if (devices[index].Item2 == "canon")
             {
-                ccm.setSelectCAmera(devices[index].Item3);
+                ccm.setSelectCamera(devices[index].Item3);
             }
         }
         if (devices.Count == 0) return false;
@@ -237,14 +237,14 @@ public class fotoTrasferitaEventArgs : EventArgs
 
     public void initDevices(bool supportWia, bool reverseList)
     {
-        scanForDEvice(supportWia, reverseList);
+        scanForDevice(supportWia, reverseList);
     }
 
-    public void setParametrionDEvice(int iddevice, byte focusMode, int compressioneImg)
+    public void setParametriOnDevice(int iddevice, byte focusMode, int compressioneImg)
     {
         if (cc.isConnect)
         {
-            cc.setDEviceParam(iddevice,focusMode, compressioneImg);
+            cc.setDeviceParam(iddevice,focusMode, compressioneImg);
         }
 
     }
@@ -268,9 +268,9 @@ public class fotoTrasferitaEventArgs : EventArgs
         cc.setFocusStepValue(stepValue);
     }
 
-    public Bitmap imageFRomLiveview(ref System.Drawing.Size RealImageSize, ref Rectangle focusFrame)
+    public Bitmap imageFromLiveview(ref System.Drawing.Size RealImageSize, ref Rectangle focusFrame)
     {
-        return cc.imageFRomLiveview(ref RealImageSize, ref focusFrame);
+        return cc.imageFromLiveview(ref RealImageSize, ref focusFrame);
     }
 
     public void stopLiveviewf() { 

@@ -40,7 +40,7 @@ namespace CameraControl
             r.chiudi();
         }
 
-        public void setSelectCAmera(int i) { selezionata = i; }
+        public void setSelectCamera(int i) { selezionata = i; }
 
         public void dispose() { fotocamere.Clear(); }
 

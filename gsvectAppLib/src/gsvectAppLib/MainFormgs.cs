@@ -112,7 +112,7 @@ namespace gsvectAppLib
             {
                 Size reale = Size.Empty;
                 Rectangle fuoco = Rectangle.Empty;
-                liveview = scelta().imageFRomLiveview(ref reale, ref fuoco);
+                liveview = scelta().imageFromLiveview(ref reale, ref fuoco);
                 vista.Invalidate();
             };
             FormClosed += (s, e) =>
@@ -240,7 +240,7 @@ namespace gsvectAppLib
             if (f.ShowDialog(this) != DialogResult.OK || lb.SelectedIndex < 0) return;
             idfotocamera = lb.SelectedIndex;
             dispositivi.setSelectedDevice(idfotocamera, (string)lb.SelectedItem, false, false);
-            dispositivi.setParametrionDEvice(idfotocamera, parametri.modoFuoco, parametri.compressioneImg);
+            dispositivi.setParametriOnDevice(idfotocamera, parametri.modoFuoco, parametri.compressioneImg);
         }
 
         void liveView()

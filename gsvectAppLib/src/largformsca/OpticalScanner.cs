@@ -189,7 +189,7 @@ namespace largformsca
             _extention = oscaParam.getParam("extention");
             _numberofCamera = numberOfCamera;
             _pathgridfile = pathgridfile;
-            loadScanCAm(pathgridfile, filtroAliasing, mt, mtv, offsetBitmapMT, nearestmodo1);
+            loadScanCam(pathgridfile, filtroAliasing, mt, mtv, offsetBitmapMT, nearestmodo1);
             _calibrationform = new calibrationScanCamform(this);
 
             if (openricezione)
@@ -217,11 +217,11 @@ namespace largformsca
             oscaParam = new OpticalScannerParam(_numberofCamera);
             _pathtemp = oscaParam.getParam("proveframesPath");
             _extention = oscaParam.getParam("extention");
-            loadScanCAm(_pathgridfile,filtroAliasing,mt,mtv, offsetBitmapMT,nearestmodo1);
+            loadScanCam(_pathgridfile,filtroAliasing,mt,mtv, offsetBitmapMT,nearestmodo1);
 
         }
 
-        internal void saveScanCAmParam(int idcam)
+        internal void saveScanCamParam(int idcam)
         {
             if (idcam==_scanCameras.Count)
             {
@@ -232,7 +232,7 @@ namespace largformsca
             }else
             _scanCameras[idcam].saveParam();
         }
-        private void loadScanCAm(string pathgridfile, bool filtroAliasing, bool mt, int mtv, int offsetBitmapMT, bool nearestmodo1)
+        private void loadScanCam(string pathgridfile, bool filtroAliasing, bool mt, int mtv, int offsetBitmapMT, bool nearestmodo1)
         {
             _scanCameras = new List<ScanCamera>();
             for(int i=0;i<_numberofCamera;i++)

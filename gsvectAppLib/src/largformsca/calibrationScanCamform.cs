@@ -61,7 +61,7 @@ namespace largformsca
             salva.Click += (s, e) =>
             {
                 imposta();
-                osca.saveScanCAmParam(cbCamera.SelectedIndex);
+                osca.saveScanCamParam(cbCamera.SelectedIndex);
             };
             VisibleChanged += (s, e) =>
             {

@@ -181,7 +181,7 @@ namespace mods
             // Block images and centres are rebuilt after load, then the saved selection is put
             // back on the reloaded points.
             pezzo.setListImageBlockInside(stylepath, parametriTrasparenzaClipboard, _pathtemp);
-            pezzo.setRElativeCenterblock();
+            pezzo.setRelativeCenterblock();
             pezzo.setSelectedIndexPoints(listInThreeCoordinateSelectedObject);
 
          

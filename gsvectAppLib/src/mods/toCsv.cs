@@ -10,7 +10,7 @@ namespace mods
 {
     public static class toCsv
     {
-        public static void documentlist(List<Poligono> pols, string sfidFileName, szsForm sizesform, paramM.param parametri, bool includiareastamapa)
+        public static void documentlist(List<Poligono> pols, string sfidFileName, szsForm sizesform, paramM.param parametri, bool includiareastampa)
         {
             string unitametriasymbol = " mm";
             double ufactor = 1;
@@ -60,7 +60,7 @@ namespace mods
                     foreach (int S in si)
                         tseq += sizesform.getNometaglia(S) + " ";
                 }
-                sa = pol.getSommaAreeBlock(true, true, true, ref rt, ref lt, si, parametri.giraimmagine, parametri.vsquadratura, parametri.passoSviluppo, IdbasicSize, includiareastamapa);
+                sa = pol.getSommaAreeBlock(true, true, true, ref rt, ref lt, si, parametri.giraimmagine, parametri.vsquadratura, parametri.passoSviluppo, IdbasicSize, includiareastampa);
                 // lt[0] and lt[1] are length and material width in millimetres, scaled by ufactor;
                 // lt[7] and lt[2] go out unscaled. The list must hold at least eight entries or
                 // this indexing throws.
@@ -71,7 +71,7 @@ namespace mods
             l.Close();
         }
 
-        public static void elementlist(List<Poligono> pols, string sfidFileName, szsForm sizesform, paramM.param parametri, bool includiareastamapa)
+        public static void elementlist(List<Poligono> pols, string sfidFileName, szsForm sizesform, paramM.param parametri, bool includiareastampa)
         {
 
             StreamWriter l = new StreamWriter(sfidFileName);
@@ -109,7 +109,7 @@ namespace mods
                 // basic size 0.
                 if (pol.getMainContornoID() != -1)
                 {
-                    double sommaarea = pol.getSommaAreeBlock(true, true, true, ref rt, ref lt, si, parametri.giraimmagine, parametri.vsquadratura, parametri.passoSviluppo, IdbasicSize, includiareastamapa);
+                    double sommaarea = pol.getSommaAreeBlock(true, true, true, ref rt, ref lt, si, parametri.giraimmagine, parametri.vsquadratura, parametri.passoSviluppo, IdbasicSize, includiareastampa);
                     // Decimal commas become points so that the value cannot be read as a column
                     // break in a locale that writes commas.
                     measure = (lt[0].Item2 * ufactor).ToString().Replace(",", ".") + " " + unitametriasymbol + " x" + (lt[1].Item2 * ufactor).ToString().Replace(",", ".") + unitametriasymbol;
@@ -132,11 +132,11 @@ namespace mods
                     for (int a = 0; a < item.vertici.Length - 1; a++)
                     {
                         
-                        perimetroLineare += geo.distANZA(item.vertici[a].p, item.vertici[a + 1].p);
+                        perimetroLineare += geo.distanza(item.vertici[a].p, item.vertici[a + 1].p);
                     }
                     if (item.chiuso)
                     {
-                        perimetroLineare += geo.distANZA(item.vertici[item.vertici.Length - 1].p, item.vertici[0].p);
+                        perimetroLineare += geo.distanza(item.vertici[item.vertici.Length - 1].p, item.vertici[0].p);
                     }
                     double pr = item.perimetro(pol.fattorescala);
                     // Raw lengths are multiplied by the layout's scale factor and the unit factor,

@@ -29,9 +29,9 @@ namespace piece
         {
             double p = 0;
             for (int i = 0; i < vertici.Length - 1; i++)
-                p += geo.distANZA(vertici[i].p, vertici[i + 1].p);
+                p += geo.distanza(vertici[i].p, vertici[i + 1].p);
             if (chiuso && vertici.Length > 1)
-                p += geo.distANZA(vertici[vertici.Length - 1].p, vertici[0].p);
+                p += geo.distanza(vertici[vertici.Length - 1].p, vertici[0].p);
             return p * scala;
         }
     }

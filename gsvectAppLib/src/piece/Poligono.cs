@@ -169,7 +169,7 @@ namespace piece
             b.Bmp_pezzo.Dispose();
         }
 
-        public void setRElativeCenterblock()
+        public void setRelativeCenterblock()
         {
             centriBlocchi.Clear();
             foreach (Contorno c in cntr)

@@ -6,7 +6,7 @@ namespace piece
     public static class geo
     {
         /// <summary>Distanza tra due punti.</summary>
-        public static double distANZA(PointF a, PointF b)
+        public static double distanza(PointF a, PointF b)
         {
             double dx = a.X - b.X;
             double dy = a.Y - b.Y;

@@ -66,7 +66,7 @@ namespace reflexControlnk
             return 0;
         }
 
-        public void setDEviceParam(int iddevice, byte focusMode, int compressioneImg)
+        public void setDeviceParam(int iddevice, byte focusMode, int compressioneImg)
         {
             fotocamera.FocusMode = focusMode;
             fotocamera.CompressionSetting = compressioneImg;
@@ -78,7 +78,7 @@ namespace reflexControlnk
 
         /// <summary>The live view frame (null out of live view); RealImageSize gets the photo's size
         /// and focusFrame the focus area in its pixels.</summary>
-        public Bitmap imageFRomLiveview(ref Size RealImageSize, ref Rectangle focusFrame)
+        public Bitmap imageFromLiveview(ref Size RealImageSize, ref Rectangle focusFrame)
         {
             LiveViewData d = fotocamera.GetLiveViewImage();
             if (d == null) return null;
