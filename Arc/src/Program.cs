@@ -122,12 +122,12 @@ namespace Arc
             //tpsoft
             tpsoftware.update(false);
 
-            string filefiles = "arc.param";
-            filefiles = paramM.param.fileparametrigestione(1, filefiles);
+            string fileparam = "arc.param";
+            fileparam = paramM.param.fileparametrigestione(1, fileparam);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new MainFormgs(1,filefiles, port, debugmode,nodebugmode));
+            Application.Run(new MainFormgs(1,fileparam, port, debugmode,nodebugmode));
         }
     }
 }

@@ -148,7 +148,7 @@ namespace reflexControlAppValleLix
             bool alreadyRunning = false;
             string processName = "reflexControlAppValleLix.exe";
 
-            List<string> processName2 = new List<string>();
+            List<string> processiStessaCamera = new List<string>();
 
             // WMI lists every process on the machine. This copy is counted too when its own
             // command line holds the same idcamera argument (idcamera=1 is not idcamera=10).
@@ -160,7 +160,7 @@ namespace reflexControlAppValleLix
                     string p = (string)process["CommandLine"];
                     if (Array.IndexOf(p.Split(' '), "idcamera=" + idcamera.ToString()) >= 0)
                     {
-                        processName2.Add(((string)process["Name"]));
+                        processiStessaCamera.Add(((string)process["Name"]));
                         alreadyRunning = true;
                     }
                 }
@@ -168,15 +168,15 @@ namespace reflexControlAppValleLix
             }
             // Two matches mean this copy plus one copy already running. In that case the command
             // is sent to that copy's port instead of opening a second controller.
-            if (processName2.Count > 2)
+            if (processiStessaCamera.Count > 2)
             {
                 Console.WriteLine("troppi processi " + processName + " avviati");
             }
-            else if (processName2.Count == 2)
+            else if (processiStessaCamera.Count == 2)
             {
                 Console.WriteLine("running 2 processi ");
-                CameraControl.sender timerSender = new CameraControl.sender();
-                timerSender.sendMessage(strCommExtern, port);
+                CameraControl.sender sn = new CameraControl.sender();
+                sn.sendMessage(strCommExtern, port);
             }
             else
             {

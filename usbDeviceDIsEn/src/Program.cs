@@ -12,7 +12,7 @@ namespace usbDeviceDIsEn
 
             List<string> names = new List<string>();
 
-            int t1 = 1000;
+            int pausa = 1000;
             if (args.Length != 0)
             {
                 foreach (string s in args)
@@ -28,18 +28,18 @@ namespace usbDeviceDIsEn
                         case "t=":
                             // int.Parse throws on a non-numeric pause, ending the run before any
                             // device is touched.
-                            t1 = int.Parse(s.Substring(s.LastIndexOf("=") + 1)); break;
+                            pausa = int.Parse(s.Substring(s.LastIndexOf("=") + 1)); break;
 
                     }
 
                 }
             }
 
-            foreach (string name1 in names)
+            foreach (string name in names)
             {
                 // LIKE treats '%' and '_' in a name as wildcards, so the exact comparison below
                 // filters the matches.
-                string WmiStatement = @"SELECT * FROM Win32_PnPEntity where Name Like """ + name1.Replace("\"", "\\\"") + @"""";
+                string WmiStatement = @"SELECT * FROM Win32_PnPEntity where Name Like """ + name.Replace("\"", "\\\"") + @"""";
 
                 ManagementObjectSearcher query = new ManagementObjectSearcher(WmiStatement);
                 ManagementObjectCollection queryCollection = query.Get();
@@ -47,7 +47,7 @@ namespace usbDeviceDIsEn
                 {
                     foreach (ManagementObject mo in queryCollection)
                     {
-                        if (mo["Name"].ToString() == name1)
+                        if (mo["Name"].ToString() == name)
                         {
                             try
                             {
@@ -67,8 +67,8 @@ namespace usbDeviceDIsEn
                             try
                             {
                                 // Enable is still attempted after a failed disable, following the
-                                // t1 pause in milliseconds (default 1000).
-                                System.Threading.Thread.Sleep(t1);
+                                // pause of pausa milliseconds (default 1000).
+                                System.Threading.Thread.Sleep(pausa);
                                 mo.InvokeMethod("Enable", null); //enable second
                                 System.Console.WriteLine("si");
 

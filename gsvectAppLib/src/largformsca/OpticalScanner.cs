@@ -107,24 +107,24 @@ namespace largformsca
         ChannelFactory<IimagesScansionService> scf;
         private IimagesScansionService createClient(string serviceAdd, TimeSpan ts)
         {
-            NetTcpBinding clientmessageHandlerNetTcpBindingclient = new NetTcpBinding();
-            clientmessageHandlerNetTcpBindingclient.MaxBufferPoolSize = 2147483647;
-            clientmessageHandlerNetTcpBindingclient.MaxReceivedMessageSize = 2147483647;
-            clientmessageHandlerNetTcpBindingclient.MaxBufferSize = 2147483647;
-            clientmessageHandlerNetTcpBindingclient.ReaderQuotas.MaxStringContentLength = 2147483647;
-            clientmessageHandlerNetTcpBindingclient.ReaderQuotas.MaxDepth = 2147483647;
-            clientmessageHandlerNetTcpBindingclient.ReaderQuotas.MaxBytesPerRead = 2147483647;
-            clientmessageHandlerNetTcpBindingclient.ReaderQuotas.MaxNameTableCharCount = 2147483647;
-            clientmessageHandlerNetTcpBindingclient.ReaderQuotas.MaxArrayLength = 2147483647;
-            clientmessageHandlerNetTcpBindingclient.SendTimeout = ts;
-            clientmessageHandlerNetTcpBindingclient.ReceiveTimeout = ts;
-            clientmessageHandlerNetTcpBindingclient.Security.Mode = SecurityMode.None;
+            NetTcpBinding binding = new NetTcpBinding();
+            binding.MaxBufferPoolSize = 2147483647;
+            binding.MaxReceivedMessageSize = 2147483647;
+            binding.MaxBufferSize = 2147483647;
+            binding.ReaderQuotas.MaxStringContentLength = 2147483647;
+            binding.ReaderQuotas.MaxDepth = 2147483647;
+            binding.ReaderQuotas.MaxBytesPerRead = 2147483647;
+            binding.ReaderQuotas.MaxNameTableCharCount = 2147483647;
+            binding.ReaderQuotas.MaxArrayLength = 2147483647;
+            binding.SendTimeout = ts;
+            binding.ReceiveTimeout = ts;
+            binding.Security.Mode = SecurityMode.None;
 
             if (scf != null)
             {
                 scf.Abort();
             }
-            scf = new ChannelFactory<IimagesScansionService>(clientmessageHandlerNetTcpBindingclient, serviceAdd);
+            scf = new ChannelFactory<IimagesScansionService>(binding, serviceAdd);
             IimagesScansionService ics = scf.CreateChannel();
             return ics;
 
@@ -154,8 +154,8 @@ namespace largformsca
         public bool testIfisAlreadyRunningServer()
         {
             IimagesScansionService remoteConn;
-            string _serverAddress = "net.tcp://localhost:8001";
-            remoteConn = OpenChannel(_serverAddress);
+            string serverAddress = "net.tcp://localhost:8001";
+            remoteConn = OpenChannel(serverAddress);
             if (remoteConn == null)
             {
                 return false;
@@ -500,18 +500,18 @@ namespace largformsca
             int p = argsString.IndexOf("(");
             if (p != -1)
             {
-                string t31 = argsString.Substring(p + 1);
-                int p31 = t31.IndexOf(")");
-                string t32 = t31.Substring(0, p31);
-                string[] t33 = t32.Split(new string[] { "," },StringSplitOptions.RemoveEmptyEntries);
-                for (int j = 0; j < t33.Length; j++)
+                string dopoAperta = argsString.Substring(p + 1);
+                int chiusa = dopoAperta.IndexOf(")");
+                string elenco = dopoAperta.Substring(0, chiusa);
+                string[] voci = elenco.Split(new string[] { "," },StringSplitOptions.RemoveEmptyEntries);
+                for (int j = 0; j < voci.Length; j++)
                 {
                     if (j==0)
                     {
-                        this.Pathtemp = t33[j];
+                        this.Pathtemp = voci[j];
                     }else
                     {
-                        _listImageFromTelecamere.Add(t33[j]);
+                        _listImageFromTelecamere.Add(voci[j]);
                     }
                 }
             }

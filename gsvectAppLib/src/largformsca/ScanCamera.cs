@@ -89,14 +89,14 @@ namespace largformsca
                 bmpfile.Dispose();
             }
             string co = getParam("cutarea");
-            Rectangle _cutArea = crect(co);
-            if (!((_cutArea.Width >= 1) && (_cutArea.Height >= 1) && new Rectangle(0, 0, bmp.Width, bmp.Height).Contains(_cutArea)))
+            Rectangle cutArea = crect(co);
+            if (!((cutArea.Width >= 1) && (cutArea.Height >= 1) && new Rectangle(0, 0, bmp.Width, bmp.Height).Contains(cutArea)))
             {
-                _cutArea = new Rectangle(0, 0, bmp.Width, bmp.Height);
-                setParam("cutarea", _cutArea.ToString());
+                cutArea = new Rectangle(0, 0, bmp.Width, bmp.Height);
+                setParam("cutarea", cutArea.ToString());
             }
             Bitmap bmpintera = bmp;
-            bmp = bmp.Clone(_cutArea, bmp.PixelFormat);
+            bmp = bmp.Clone(cutArea, bmp.PixelFormat);
             bmpintera.Dispose();
             _frames.Add((Bitmap)bmp.Clone());
             bmp.Dispose();

@@ -121,7 +121,7 @@ namespace mods
             bool ripristina = false;
             // Selection, filevr2, image link and camera are captured first because load overwrites
             // them.
-            Dictionary<int, List<int>> listInThreeCoordinateSelectedObject = pezzo.getSelectedIndexPoints();
+            Dictionary<int, List<int>> puntiSelezionati = pezzo.getSelectedIndexPoints();
             string filevr2 = pezzo.filevr2;
             string linkedIMG = pezzo.linkedIMG;
             int cameraid = pezzo.CameraID;
@@ -182,7 +182,7 @@ namespace mods
             // back on the reloaded points.
             pezzo.setListImageBlockInside(stylepath, parametriTrasparenzaClipboard, _pathtemp);
             pezzo.setRelativeCenterblock();
-            pezzo.setSelectedIndexPoints(listInThreeCoordinateSelectedObject);
+            pezzo.setSelectedIndexPoints(puntiSelezionati);
 
          
             return ripristina;

@@ -142,19 +142,19 @@ namespace mods
                     // Raw lengths are multiplied by the layout's scale factor and the unit factor,
                     // then rounded to the configured decimals. For example 250 raw, scale 2 and cm
                     // give 50 cm.
-                    string ttt = Math.Round(perimetroLineare * pol.fattorescala*ufactor, parametri.decimaliMisura).ToString()+ unitametriasymbol;
+                    string valore = Math.Round(perimetroLineare * pol.fattorescala*ufactor, parametri.decimaliMisura).ToString()+ unitametriasymbol;
                     switch (item.Tipopoligono)
                     {
                         case Contorno.tipocontorno.Contornoprincipale:
-                            ttt= "Perimetro=" + ttt;
-                            lastline = ";contornoPrincipale1;" + ttt.Replace(",", ".") + ";;" + item._id.ToString() + "; " + item.BLOCK + ";";
+                            valore= "Perimetro=" + valore;
+                            lastline = ";contornoPrincipale1;" + valore.Replace(",", ".") + ";;" + item._id.ToString() + "; " + item.BLOCK + ";";
                             break;
                         case Contorno.tipocontorno.misura:
-                            string s1 = "misura";
+                            string tipo = "misura";
                             // More than two points is treated as a sectional measure; a two-point
                             // measure is classed by its larger axis difference.
                             if(item.vertici.Length>2)
-                            { s1 = "Misura Sezione"; }
+                            { tipo = "Misura Sezione"; }
                             else
                             {
                                 int difx = (int)Math.Abs(item.vertici[0].p.X-item.vertici[item.vertici.Length-1].p.X);
@@ -163,12 +163,12 @@ namespace mods
                                   // horizontal, so 3.9 against 3.2 compares as 3 against 3 and is
                                   // classed horizontal.
                                   if(difx < dify)
-                                {  s1 = "Misura verticale"; }
+                                {  tipo = "Misura verticale"; }
                                 else
-                                {  s1 = "Misura orizzontale"; }
+                                {  tipo = "Misura orizzontale"; }
                             }
                             
-                            lastline = ";" + s1 + ";" + ttt.Replace(",", ".") + ";;" + item._id.ToString() + "; " + item.BLOCK + ";";
+                            lastline = ";" + tipo + ";" + valore.Replace(",", ".") + ";;" + item._id.ToString() + "; " + item.BLOCK + ";";
                             break;
                         case Contorno.tipocontorno.testo:
                             // Label text goes out unescaped, so a semicolon in it splits the row.
