@@ -138,7 +138,7 @@ public class fotoTrasferitaEventArgs : EventArgs
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(filename));
             }
-            eventArgs.CameraDevice.TransferFile((object)eventArgs.Handle, filename);
+            eventArgs.CameraDevice.TransferFile(eventArgs.Handle, filename);
             // The busy flag is cleared on both success and failure, so a failed transfer does not
             // leave the camera blocked for the next capture.
             eventArgs.CameraDevice.IsBusy = false;
@@ -174,7 +174,7 @@ public class fotoTrasferitaEventArgs : EventArgs
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(filename));
             }
-            eventArgs.CameraDevice.TransferFile((object)eventArgs.Handle, filename);
+            eventArgs.CameraDevice.TransferFile(eventArgs.Handle, filename);
             eventArgs.CameraDevice.IsBusy = false;
 
         }
@@ -198,14 +198,12 @@ public class fotoTrasferitaEventArgs : EventArgs
         if (devices == null) return false;
         if (devices.Count > 0)
         {
-            index = _selectIDDevice;
             if (index >= 0 && index < devices.Count)
                 _selectDevice = devices[index].Item1;
         }
         else
         {
             scanForDevice(supportWia, reverseList);
-            index = _selectIDDevice;
             if (index >= 0 && index < devices.Count)
                 _selectDevice = devices[index].Item1;
         }

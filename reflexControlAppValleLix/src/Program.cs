@@ -160,7 +160,7 @@ namespace reflexControlAppValleLix
                     string p = (string)process["CommandLine"];
                     if (Array.IndexOf(p.Split(' '), "idcamera=" + idcamera.ToString()) >= 0)
                     {
-                        processiStessaCamera.Add(((string)process["Name"]));
+                        processiStessaCamera.Add((string)process["Name"]);
                         alreadyRunning = true;
                     }
                 }

@@ -17,7 +17,7 @@ namespace imgbck
         {
             Text = "Apri log";
             files = Directory.Exists(directory) ? Directory.GetFiles(Path.GetFullPath(directory), "tmp*-*").OrderBy(File.GetLastWriteTime).ToArray() : new string[0];
-            lista.Items.AddRange(files.Select(f => (object)(File.GetLastWriteTime(f) + "  " + Path.GetFileName(f))).ToArray());
+            lista.Items.AddRange(files.Select(f => File.GetLastWriteTime(f) + "  " + Path.GetFileName(f)).ToArray());
             lista.SetBounds(8, 8, 300, 200);
             Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
             ok.SetBounds(152, 216, 75, 25);

@@ -60,8 +60,7 @@ namespace largformsca
     #region messaggiservercsca
     public List<Bitmap> sendScansioni()
     {
-        List<Bitmap> responseMessages = new List<Bitmap>();
-        return responseMessages;
+        return new List<Bitmap>();
     }
     public bool endScansioni()
     {
@@ -125,19 +124,15 @@ namespace largformsca
                 scf.Abort();
             }
             scf = new ChannelFactory<IimagesScansionService>(binding, serviceAdd);
-            IimagesScansionService ics = scf.CreateChannel();
-            return ics;
+            return scf.CreateChannel();
 
         }
         private IimagesScansionService OpenChannel(string serviceAddress)
         {
-            IimagesScansionService client;
-
             bool ok = false;
             try
             {
-                client = createClient(serviceAddress, new TimeSpan(0, 0, 1));
-                ok = client.testConnection();
+                ok = createClient(serviceAddress, new TimeSpan(0, 0, 1)).testConnection();
             }
             catch (Exception)
             {
@@ -145,8 +140,7 @@ namespace largformsca
             }
             if (ok)
             {
-                IimagesScansionService _remoteConn = createClient(serviceAddress, new TimeSpan(0, 30, 4));
-                return _remoteConn;
+                return createClient(serviceAddress, new TimeSpan(0, 30, 4));
             }
             else
                 return null;
@@ -261,8 +255,7 @@ namespace largformsca
             {
 
             }
-            Point p = new Point(x, y);
-            return p;
+            return new Point(x, y);
         }
 
         static Rectangle crect(String co)
@@ -282,9 +275,6 @@ namespace largformsca
             {
 
             }
-            List<Point> lp = new List<Point>();
-            lp.Add(p1);
-            lp.Add(p2);
             return new Rectangle(p1, new Size(p2.X, p2.Y));
         }
         public Rectangle getCutArea(int idScanCamera)
@@ -292,16 +282,14 @@ namespace largformsca
             string co = getParam(idScanCamera, "cutarea");
 
 
-            Rectangle ret = crect(co);
-            return ret;
+            return crect(co);
         }
         public Rectangle getCutAreaFinale(int idScanCamera)
         {
             string co = getParam(idScanCamera, "cutareafinale");
 
 
-            Rectangle ret = crect(co);
-            return ret;
+            return crect(co);
         }
         public Point getPointtopaste(int idScanCamera)
         {
@@ -359,8 +347,7 @@ namespace largformsca
 
             for (int i = 0; i < _scanCameras.Count; i++)
             {
-                string pt = _pathtemp;
-                _scanCameras[i].captureFrames(pt);
+                _scanCameras[i].captureFrames(_pathtemp);
             }
         }
 
@@ -432,9 +419,7 @@ namespace largformsca
                 int w = _imageCameras[0].Width;
                 int h = _imageCameras[0].Height;
                 float fscale = getfattorescala(0);
-                float scalefactor = 0;
-
-                scalefactor = fscale;
+                float scalefactor = fscale;
                 for (int i = 1; i < _imageCameras.Count; i++)
                 {
                     Point p = getPointtopaste(i);

@@ -178,8 +178,7 @@ namespace largformsca
             {
 
             }
-            Point p = new Point(x, y);
-            return p;
+            return new Point(x, y);
         }
         static Rectangle crect(String co)
         {
@@ -198,9 +197,6 @@ namespace largformsca
             {
 
             }
-            List<Point> lp = new List<Point>();
-            lp.Add(p1);
-            lp.Add(p2);
             return new Rectangle(p1, new Size(p2.X, p2.Y));
         }
 
@@ -210,8 +206,7 @@ namespace largformsca
             string co = getParam("cutarea");
             
 
-            Rectangle ret = crect(co);
-            return ret;
+            return crect(co);
         }
         public Rectangle getCutAreafinale()
         {
@@ -219,8 +214,7 @@ namespace largformsca
             string co = getParam("cutareafinale");
 
 
-            Rectangle ret = crect(co);
-            return ret;
+            return crect(co);
         }
 
         public float getrotazioneangle()
@@ -282,7 +276,7 @@ namespace largformsca
                         }
                     }
                     nbmp.SetResolution(framesDaUnire[i].HorizontalResolution, framesDaUnire[i].VerticalResolution);
-                    g1.DrawImage(nbmp, new System.Drawing.PointF((float)(i * cutareafinale.Width), (float)0));
+                    g1.DrawImage(nbmp, new System.Drawing.PointF(i * cutareafinale.Width, 0));
                     if (nbmp != framesDaUnire[i])
                     {
                         nbmp.Dispose();

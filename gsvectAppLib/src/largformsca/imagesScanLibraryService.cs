@@ -27,8 +27,7 @@ namespace largformsca
     #region messaggiservercsca
     public List<Bitmap> sendScansioni()
     {
-        List<Bitmap> responseMessages = new List<Bitmap>();
-        return responseMessages;
+        return new List<Bitmap>();
     }
     public bool endScansioni()
     {

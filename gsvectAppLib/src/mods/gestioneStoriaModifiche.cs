@@ -193,7 +193,6 @@ namespace mods
         public bool redo(ref Poligono pezzo, ref bckimage bcki, string stylepath)
         {
             bool abilita = true;
-            int cntIdBlock = pezzo.getListIdBlock().Length;
             string filevr2 = pezzo.filevr2;
             string linkedIMG = pezzo.linkedIMG;
             int cameraid = pezzo.CameraID;

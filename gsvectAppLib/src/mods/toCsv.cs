@@ -39,7 +39,6 @@ namespace mods
             l.WriteLine(";;;;;;;;;");//placeholder
             List<int> si = new List<int>();
             int IdbasicSize = 0;
-            List<List<Tuple<string, double, string>>> tts = new List<List<Tuple<string, double, string>>>();
         
             foreach (Poligono pol in pols)
             {
@@ -47,7 +46,6 @@ namespace mods
               
                 List<Tuple<string, double, string>>  lt=new List<Tuple<string, double, string>>();
                 string tseq = "Taglie " + pol.taglia;
-                double sa;
                 // Without a sizes form the size list stays empty and the label names only this
                 // layout's own size.
                 if (sizesform != null)
@@ -60,7 +58,7 @@ namespace mods
                     foreach (int S in si)
                         tseq += sizesform.getNometaglia(S) + " ";
                 }
-                sa = pol.getSommaAreeBlock(true, true, true, ref rt, ref lt, si, parametri.giraimmagine, parametri.vsquadratura, parametri.passoSviluppo, IdbasicSize, includiareastampa);
+                pol.getSommaAreeBlock(true, true, true, ref rt, ref lt, si, parametri.giraimmagine, parametri.vsquadratura, parametri.passoSviluppo, IdbasicSize, includiareastampa);
                 // lt[0] and lt[1] are length and material width in millimetres, scaled by ufactor;
                 // lt[7] and lt[2] go out unscaled. The list must hold at least eight entries or
                 // this indexing throws.
@@ -78,7 +76,6 @@ namespace mods
             l.WriteLine("Nome documento;tipo;valore;Numero Blocchi;internalid;block id;");
             List<int> si = new List<int>();
             int IdbasicSize = 0;
-            List<List<Tuple<string, double, string>>> tts = new List<List<Tuple<string, double, string>>>();
             string unitametriasymbol = " mm";
             double ufactor = 1;
             switch (parametri.unitaMisura)
@@ -109,7 +106,7 @@ namespace mods
                 // basic size 0.
                 if (pol.getMainContornoID() != -1)
                 {
-                    double sommaarea = pol.getSommaAreeBlock(true, true, true, ref rt, ref lt, si, parametri.giraimmagine, parametri.vsquadratura, parametri.passoSviluppo, IdbasicSize, includiareastampa);
+                    pol.getSommaAreeBlock(true, true, true, ref rt, ref lt, si, parametri.giraimmagine, parametri.vsquadratura, parametri.passoSviluppo, IdbasicSize, includiareastampa);
                     // Decimal commas become points so that the value cannot be read as a column
                     // break in a locale that writes commas.
                     measure = (lt[0].Item2 * ufactor).ToString().Replace(",", ".") + " " + unitametriasymbol + " x" + (lt[1].Item2 * ufactor).ToString().Replace(",", ".") + unitametriasymbol;
@@ -118,7 +115,6 @@ namespace mods
                     lastline = pol.nome + ";;" + measure + ";" + lt[2].Item2 + ";";
                 }
                 l.WriteLine(lastline);
-                int[]cntrs= pol.getListIdBlock();
                 Contorno item;
                 // Outlines are written in reverse array order, last first.
                 for (int i = pol.cntr.Length - 1; i >= 0; i--)
@@ -138,7 +134,6 @@ namespace mods
                     {
                         perimetroLineare += geo.distanza(item.vertici[item.vertici.Length - 1].p, item.vertici[0].p);
                     }
-                    double pr = item.perimetro(pol.fattorescala);
                     // Raw lengths are multiplied by the layout's scale factor and the unit factor,
                     // then rounded to the configured decimals. For example 250 raw, scale 2 and cm
                     // give 50 cm.

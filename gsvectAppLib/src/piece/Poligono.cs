@@ -112,11 +112,6 @@ namespace piece
             return Array.FindIndex(cntr, c => c.Tipopoligono == Contorno.tipocontorno.Contornoprincipale);
         }
 
-        public int[] getListIdBlock()
-        {
-            return cntr.Select(c => c.BLOCK).Distinct().OrderBy(b => b).ToArray();
-        }
-
         /// <summary>Per indice di contorno, gli indici dei vertici selezionati.</summary>
         public Dictionary<int, List<int>> getSelectedIndexPoints()
         {
