@@ -107,14 +107,14 @@ namespace largformsca
         private IimagesScansionService createClient(string serviceAdd, TimeSpan ts)
         {
             NetTcpBinding binding = new NetTcpBinding();
-            binding.MaxBufferPoolSize = 2147483647;
-            binding.MaxReceivedMessageSize = 2147483647;
-            binding.MaxBufferSize = 2147483647;
-            binding.ReaderQuotas.MaxStringContentLength = 2147483647;
-            binding.ReaderQuotas.MaxDepth = 2147483647;
-            binding.ReaderQuotas.MaxBytesPerRead = 2147483647;
-            binding.ReaderQuotas.MaxNameTableCharCount = 2147483647;
-            binding.ReaderQuotas.MaxArrayLength = 2147483647;
+            binding.MaxBufferPoolSize = Int32.MaxValue;
+            binding.MaxReceivedMessageSize = Int32.MaxValue;
+            binding.MaxBufferSize = Int32.MaxValue;
+            binding.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
+            binding.ReaderQuotas.MaxDepth = Int32.MaxValue;
+            binding.ReaderQuotas.MaxBytesPerRead = Int32.MaxValue;
+            binding.ReaderQuotas.MaxNameTableCharCount = Int32.MaxValue;
+            binding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
             binding.SendTimeout = ts;
             binding.ReceiveTimeout = ts;
             binding.Security.Mode = SecurityMode.None;
