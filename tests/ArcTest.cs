@@ -172,9 +172,21 @@ namespace tests
                 Assert.True(attendi(() => punto(form) == Color.Red.ToArgb()));
                 clic(form, "Scatta foto");
                 Assert.True(attendi(() => punto(form) != Color.Red.ToArgb()));
-                Assert.Matches("linkedIMG=davanti_.*\\.jpg", File.ReadAllText(f));
-                ModsTest.guida(m => m.Controls.OfType<Button>().First(b => b.Text.Contains("Yes")).PerformClick());
-                clic(form, "Annulla");
+                string uno = File.ReadAllText(f);
+                Assert.Matches("linkedIMG=davanti_.*\\.jpg", uno);
+                // a second photo: Annulla immagine goes back to the first, then to the opened image
+                clic(form, "Scatta foto");
+                Assert.True(attendi(() => { Application.DoEvents(); return File.ReadAllText(f) != uno; }));
+                clic(form, "Annulla immagine");
+                Assert.NotEqual(Color.Red.ToArgb(), punto(form));
+                clic(form, "Annulla immagine");
+                Assert.Equal(Color.Red.ToArgb(), punto(form));
+                // Annulla goes back a photo a step, each time asking
+                for (int i = 0; i < 2; i++)
+                {
+                    ModsTest.guida(m => m.Controls.OfType<Button>().First(b => b.Text.Contains("Yes")).PerformClick());
+                    clic(form, "Annulla");
+                }
                 Assert.Equal(Color.Red.ToArgb(), punto(form));
                 Assert.Contains("linkedIMG=a.png", File.ReadAllText(f));
             }

@@ -179,7 +179,12 @@ namespace gsvectAppLib
             immagineLocale = null;
             if (string.IsNullOrEmpty(corrente.linkedIMG)) return;
             string img = Path.Combine(stylepath(), corrente.linkedIMG);
-            if (File.Exists(img)) immagineLocale = immagine.changeimage(parametri.cartellastoria, img);
+            if (File.Exists(img))
+            {
+                immagineLocale = immagine.changeimage(parametri.cartellastoria, img);
+                // The opened image is the first bitmap step, where Annulla immagine ends.
+                storia.tempBitmapEditor(ref immagine, immagineLocale);
+            }
         }
 
         /// <summary>A new photo or scan beside the piece becomes its image, as a step of the history;
